@@ -40,23 +40,24 @@ namespace VALRELIO.Workflow.Designer.SandDock
         private PopupWindowHost _TopAutoHideHost;
         private PopupWindowHost _BottomAutoHideHost;
         private List<ToolWindow> _ToolWindows;
-        private Dictionary<Guid, ToolWindowManager> _ToolWindowManagers;
+        private Dictionary<Guid, FloatingDockWindow> _ToolWindowManagers;
         private UnpinnedTray _LeftTray;
         private UnpinnedTray _RightTray;
         private UnpinnedTray _TopTray;
         private UnpinnedTray _BottomTray;
-        private DockedSplitChildrenCollection _DockedSplitContainers;
+        private DockedSplitContainerCollection _DockedSplitContainers;
         private InteractiveDockingManager _InteractiveDockingManager;
         private ShowWindowGroupTabs _ShowWindowGroupTabs = ShowWindowGroupTabs.WhenNecessary;
         private bool _ShowWindowOptionsButton;
+        private bool _FloatWindowGroups = true;
 
         public DockSite()
         {
             DefaultStyleKey = typeof(DockSite);
 
-            _DockedSplitContainers = new DockedSplitChildrenCollection(this);
+            _DockedSplitContainers = new DockedSplitContainerCollection(this);
             _ToolWindows = new List<ToolWindow>();
-            _ToolWindowManagers = new Dictionary<Guid, ToolWindowManager>();
+            _ToolWindowManagers = new Dictionary<Guid, FloatingDockWindow>();
 
             _LeftAutoHideHost = new PopupWindowHost(this, DockSide.Left);
             _RightAutoHideHost = new PopupWindowHost(this, DockSide.Right);
@@ -102,12 +103,12 @@ namespace VALRELIO.Workflow.Designer.SandDock
                 if (value != _DocumentContainer)
                 {
                     if (_DocumentContainer != null)
-                        _DocumentContainer.SetValues(null, DockLocation.None, null, 0);
+                        _DocumentContainer.SetDockContext(null, DockLocation.None, null, 0);
 
                     _DocumentContainer = value;
 
                     if (_DocumentContainer != null)
-                        _DocumentContainer.SetValues(this, DockLocation.Document, null, 0);
+                        _DocumentContainer.SetDockContext(this, DockLocation.Document, null, 0);
                 }
             }
         }
@@ -132,8 +133,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
                 var windows = new Window[0];
                 if (_FloatingCanvas != null)
                 {
-                    windows = new Window[_FloatingCanvas.Children.Count];
-                    _FloatingCanvas.Children.CopyTo(windows, 0);
+                    windows = _FloatingCanvas.Children.OfType<Window>().ToArray();
                     _FloatingCanvas.Children.Clear();
                 }
 
@@ -164,7 +164,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
                     foreach (var widow in GetAllWindows())
                     {
                         if (widow.WindowGroup != null)
-                            widow.WindowGroup.UpdateShowWindowGroupTabs();
+                            widow.WindowGroup.UpdateTabVisibility();
                     }
                 }
             }
@@ -184,10 +184,20 @@ namespace VALRELIO.Workflow.Designer.SandDock
                     foreach (var window in GetAllWindows())
                     {
                         if (window.WindowGroup != null)
-                            window.WindowGroup.UpdateShowWindowOptionsButton();
+                            window.WindowGroup.UpdateWindowOptionsAvailability();
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Whether a group with more than one window may float as a whole.
+        /// </summary>
+        [Category("Common")]
+        public bool FloatWindowGroups
+        {
+            get { return _FloatWindowGroups; }
+            set { _FloatWindowGroups = value; }
         }
 
         public UIElement VisualContent
@@ -279,7 +289,20 @@ namespace VALRELIO.Workflow.Designer.SandDock
             get { return 200; }
         }
 
-        internal DockedSplitChildrenCollection DockedSplitContainers
+        /// <summary>
+        /// An element the layout panel spreads over its whole area when it is one of its children.
+        /// </summary>
+        internal UIElement FullDocumentArea { get; set; }
+
+        /// <summary>
+        /// The canvas docking hints are placed on with Canvas.Left and Canvas.Top.
+        /// </summary>
+        internal Canvas LayoutRootGrid
+        {
+            get { return InteractiveDockingManager; }
+        }
+
+        internal DockedSplitContainerCollection DockedSplitContainers
         {
             get { return _DockedSplitContainers; }
         }
@@ -308,7 +331,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
         /// </param>
         public static void ActivateProduct(string licenseKey)
         {
-            LicenseManager.ActivateProduct(licenseKey);
+            LicenseValidator.ValidateLicenseKey(licenseKey);
         }
 
         public DockedSplitContainer CreateDockedSplitContainer(DockSide dock, DockSiteEdge edge, double contentSize)
@@ -509,9 +532,9 @@ namespace VALRELIO.Workflow.Designer.SandDock
                 WindowUnregistered(this, e);
         }
 
-        internal void RemoveWindowManager(ToolWindowManager manager)
+        internal void RemoveWindowManager(FloatingDockWindow manager)
         {
-            _ToolWindowManagers.Remove(manager.Guid);
+            _ToolWindowManagers.Remove(manager.WindowId);
             // Unsubscribes so a closed manager cannot remove itself twice.
             manager.Closed -= OnWindowManagerClosed;
         }
@@ -529,11 +552,11 @@ namespace VALRELIO.Workflow.Designer.SandDock
                 UpdateLastActiveWindow();
         }
 
-        internal ToolWindowManager CreateWindowManager(Guid guid)
+        internal FloatingDockWindow CreateWindowManager(Guid guid)
         {
             // Font settings are copied once at creation. Later font changes on the site are not
             // pushed to existing managers.
-            var manager = new ToolWindowManager(this, guid);
+            var manager = new FloatingDockWindow(this, guid);
             AddWindowManager(manager);
             manager.FontFamily = FontFamily;
             manager.FontSize = FontSize;
@@ -547,7 +570,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
         /// </summary>
         void OnWindowManagerClosed(object sender, EventArgs e)
         {
-            var manager = (ToolWindowManager) sender;
+            var manager = (FloatingDockWindow) sender;
             RemoveWindowManager(manager);
         }
 
@@ -621,14 +644,49 @@ namespace VALRELIO.Workflow.Designer.SandDock
             }
         }
 
+        /// <summary>
+        /// Hides the auto-hide popup that is showing, if any, and tells whether there was one.
+        /// </summary>
+        internal bool HidePopupToolWindow()
+        {
+            foreach (DockSide side in new[] { DockSide.Left, DockSide.Right, DockSide.Top, DockSide.Bottom })
+            {
+                if (GetAutoHideHost(side).WindowGroup != null)
+                {
+                    GetUnpinnedTray(side).HideGroup(false);
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// A container's size or side changed: it and this site are measured again.
+        /// </summary>
+        internal void InvalidateMeasure(DockedSplitContainer container)
+        {
+            container.InvalidateMeasure();
+            InvalidateMeasure();
+        }
+
+        /// <summary>
+        /// Raises DockingStarted and DockingStopped for a group that moves to its tray.
+        /// </summary>
+        internal void RaiseDockingEvents()
+        {
+            OnDockingStarted(new DockingStartedEventArgs(WindowDragSourceType.WindowGroupTitleBar, new DockingRules()));
+            OnDockingStopped(EventArgs.Empty);
+        }
+
         internal void DetachDockedSplitContainer(DockedSplitContainer container)
         {
             // The container is removed from layout only when a template panel exists, but it is
             // always unbound from this site.
             if (_LayoutPanel != null)
-                _LayoutPanel.RemoveDockedSplitContainer(container);
+                _LayoutPanel.RemoveContainer(container);
 
-            container.SetValues(null, DockLocation.None, null, 0);
+            container.SetDockContext(null, DockLocation.None, null, 0);
         }
 
         private void HandleLoad(object sender, RoutedEventArgs e)
@@ -639,7 +697,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
         {
             // include the container in the list of controls that get docked
             if (_LayoutPanel != null)
-                _LayoutPanel.AddDockedSplitContainer(container);
+                _LayoutPanel.AddContainer(container);
 
             UpdateDockedSplitContainerParent(container);
         }
@@ -650,16 +708,16 @@ namespace VALRELIO.Workflow.Designer.SandDock
             switch (container.Dock)
             {
                 case DockSide.Left:
-                    container.SetValues(this, DockLocation.Left, _LeftTray, 0);
+                    container.SetDockContext(this, DockLocation.Left, _LeftTray, 0);
                     break;
                 case DockSide.Right:
-                    container.SetValues(this, DockLocation.Right, _RightTray, 0);
+                    container.SetDockContext(this, DockLocation.Right, _RightTray, 0);
                     break;
                 case DockSide.Top:
-                    container.SetValues(this, DockLocation.Top, _TopTray, 0);
+                    container.SetDockContext(this, DockLocation.Top, _TopTray, 0);
                     break;
                 case DockSide.Bottom:
-                    container.SetValues(this, DockLocation.Bottom, _BottomTray, 0);
+                    container.SetDockContext(this, DockLocation.Bottom, _BottomTray, 0);
                     break;
             }
         }
@@ -674,16 +732,16 @@ namespace VALRELIO.Workflow.Designer.SandDock
         {
         }
 
-        internal ToolWindowManager FindWindowManager(Guid guid)
+        internal FloatingDockWindow FindWindowManager(Guid guid)
         {
-            ToolWindowManager manager;
+            FloatingDockWindow manager;
             return _ToolWindowManagers.TryGetValue(guid, out manager) ? manager : null;
         }
 
-        internal void AddWindowManager(ToolWindowManager manager)
+        internal void AddWindowManager(FloatingDockWindow manager)
         {
             // A manager with an existing guid replaces the earlier entry.
-            _ToolWindowManagers[manager.Guid] = manager;
+            _ToolWindowManagers[manager.WindowId] = manager;
             manager.Closed += OnWindowManagerClosed;
         }
 
@@ -705,9 +763,9 @@ namespace VALRELIO.Workflow.Designer.SandDock
             return correctSizeList;
         }
 
-        internal ToolWindowManager[] GetToolWindowManagers()
+        internal FloatingDockWindow[] GetToolWindowManagers()
         {
-            var managers = new ToolWindowManager[_ToolWindowManagers.Count];
+            var managers = new FloatingDockWindow[_ToolWindowManagers.Count];
             _ToolWindowManagers.Values.CopyTo(managers, 0);
             return managers;
         }
@@ -733,7 +791,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
                     .OrderByDescending(LastToolWindowManagerFocusedSelector).FirstOrDefault();
                 if (window != null)
                 {
-                    window.ActiveLoaded(true);
+                    window.OpenTab(true);
                     return true;
                 }
             }

@@ -93,7 +93,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 			var splitContainer = (DockedSplitContainer)d;
 
 			var dockSite = splitContainer.Parent as DockSite;
-			if (dockSite != null && dockSite.m_children.Contains(splitContainer))
+			if (dockSite != null && dockSite.DockedSplitContainers.Contains(splitContainer))
 			{
 				dockSite.InvalidateMeasure(splitContainer);
 			}

@@ -296,4 +296,49 @@ namespace VALRELIO.Workflow.Designer.SandDock
 		Center,
 		Floating
 	}
+
+	/// <summary>
+	/// Where a split container is placed: on a side of its DockSite, in the document area or in a
+	/// floating window.
+	/// </summary>
+	internal enum DockLocation
+	{
+		/// <summary>
+		/// Zero value: the container is in no site.
+		/// </summary>
+		None,
+		Left,
+		Right,
+		Top,
+		Bottom,
+		Fill,
+		Document,
+		Floating
+	}
+
+	/// <summary>
+	/// Where the group holding a window is placed, as the window records it.
+	/// </summary>
+	internal enum ContainerLocation
+	{
+		/// <summary>
+		/// Zero value: the window is in no container.
+		/// </summary>
+		None,
+		Document,
+		DockedLeft,
+		DockedRight,
+		DockedTop,
+		DockedBottom,
+		Floating
+	}
+
+	/// <summary>
+	/// How a window group shows its windows: as tool windows, or as documents in the document area.
+	/// </summary>
+	internal enum BlockMode
+	{
+		Normal,
+		DocumentBlock
+	}
 }

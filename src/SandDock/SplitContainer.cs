@@ -22,7 +22,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
         /// The change callback copies this value onto the ProportionalPanel.WorkingSize attached
         /// property, which is what a parent panel reads.
         /// </summary>
-        public static readonly DependencyProperty WorkingSizeProperty = DependencyProperty.Register("WorkingSize", typeof(System.Windows.Size), typeof(SplitContainer), new PropertyMetadata(ProportionalPanel.DefaultWorkingSize, new PropertyChangedCallback(SplitContainer.OnWorkingSizeChanged)));
+        public static readonly DependencyProperty WorkingSizeProperty = DependencyProperty.Register("WorkingSize", typeof(System.Windows.Size), typeof(SplitContainer), new PropertyMetadata(ProportionalPanel.DefaultPanelSize, new PropertyChangedCallback(SplitContainer.OnWorkingSizeChanged)));
         private ProportionalPanel proportionalPanel;
         private int nestingLevel;
         private DockSite dockSite;
@@ -106,7 +106,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
                         WindowGroup group = e.OldItems[0] as WindowGroup;
                         if (group != null)
                         {
-                            group.SetDockContext(null, DockLocation.None, null);
+                            group.ExtractProperties(null, DockLocation.None, null);
                         }
                         if (this.proportionalPanel != null)
                         {
@@ -182,7 +182,8 @@ namespace VALRELIO.Workflow.Designer.SandDock
                     this.proportionalPanel.Orientation = Orientation.Vertical;
                 }
                 // Existing splitters get their cursor updated so that it matches the direction
-                // they move in.
+                // they move in: up and down between stacked items, sideways between items side by
+                // side.
                 for (int i = 0; i < this.proportionalPanel.Children.Count; i++)
                 {
                     Splitter splitter = this.proportionalPanel.Children[i] as Splitter;
@@ -190,11 +191,11 @@ namespace VALRELIO.Workflow.Designer.SandDock
                     {
                         if (this.proportionalPanel.Orientation == Orientation.Vertical)
                         {
-                            splitter.Cursor = Cursors.SizeWE;
+                            splitter.Cursor = Cursors.SizeNS;
                         }
                         else
                         {
-                            splitter.Cursor = Cursors.SizeNS;
+                            splitter.Cursor = Cursors.SizeWE;
                         }
                     }
                 }
@@ -216,10 +217,10 @@ namespace VALRELIO.Workflow.Designer.SandDock
             // orientation changes later.
             if ((this.proportionalPanel != null) && (this.proportionalPanel.Orientation == Orientation.Vertical))
             {
-                splitter.Cursor = Cursors.SizeWE;
+                splitter.Cursor = Cursors.SizeNS;
                 return splitter;
             }
-            splitter.Cursor = Cursors.SizeNS;
+            splitter.Cursor = Cursors.SizeWE;
             return splitter;
         }
 
@@ -274,21 +275,30 @@ namespace VALRELIO.Workflow.Designer.SandDock
             if (this.dragInfo != null)
             {
                 SplitterDragInfo info = this.dragInfo;
-                // Offset adds up horizontal movement since the drag started, so each delta is
-                // applied against the widths taken at drag start rather than building on earlier
-                // rounding.
+                // Offset adds up the movement along the panel's axis since the drag started, so
+                // each delta is applied against the sizes taken at drag start rather than building
+                // on earlier rounding.
+                bool vertical = info.Panel.Orientation == Orientation.Vertical;
                 double offset = info.Offset;
-                info.Offset = offset + e.HorizontalChange;
-                // Clamps the offset so each neighbour keeps at least ProportionalPanel.MinimumSize
+                info.Offset = offset + (vertical ? e.VerticalChange : e.HorizontalChange);
+                // Clamps the offset so each neighbour keeps at least ProportionalPanel.MinimumWorkingSize
                 // in pixels.
-                double clampedOffset = Math.Min(Math.Max(this.dragInfo.Offset, ProportionalPanel.MinimumSize - this.dragInfo.SizeBefore), this.dragInfo.SizeAfter - ProportionalPanel.MinimumSize);
-                // Example: widths 100 and 300 with an offset of 50 give a ratio of 150/400 =
+                double clampedOffset = Math.Min(Math.Max(this.dragInfo.Offset, ProportionalPanel.MinimumWorkingSize - this.dragInfo.SizeBefore), this.dragInfo.SizeAfter - ProportionalPanel.MinimumWorkingSize);
+                // Example: sizes 100 and 300 with an offset of 50 give a ratio of 150/400 =
                 // 0.375.
                 double ratio = (this.dragInfo.SizeBefore + clampedOffset) / (this.dragInfo.SizeBefore + this.dragInfo.SizeAfter);
                 System.Windows.Size workingSize = ProportionalPanel.GetWorkingSize(this.dragInfo.ElementBefore);
                 System.Windows.Size size2 = ProportionalPanel.GetWorkingSize(this.dragInfo.ElementAfter);
-                // The ratio splits the pair's combined working width, which is a proportional unit
-                // and not pixels. Heights stay as they were, and other siblings are not affected.
+                // The ratio splits the pair's combined working length along the axis, which is a
+                // proportional unit and not pixels. The other axis stays as it was, and other
+                // siblings are not affected.
+                if (vertical)
+                {
+                    double totalHeight = workingSize.Height + size2.Height;
+                    ProportionalPanel.SetWorkingSize(this.dragInfo.ElementBefore, new System.Windows.Size(workingSize.Width, totalHeight * ratio));
+                    ProportionalPanel.SetWorkingSize(this.dragInfo.ElementAfter, new System.Windows.Size(size2.Width, totalHeight * (1.0 - ratio)));
+                    return;
+                }
                 double totalWidth = workingSize.Width + size2.Width;
                 ProportionalPanel.SetWorkingSize(this.dragInfo.ElementBefore, new System.Windows.Size(totalWidth * ratio, workingSize.Height));
                 ProportionalPanel.SetWorkingSize(this.dragInfo.ElementAfter, new System.Windows.Size(totalWidth * (1.0 - ratio), size2.Height));
@@ -341,7 +351,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 
         private void PropagateDockContext(WindowGroup group)
         {
-            group.SetDockContext(this.dockSite, this.dockLocation, this.unpinnedTray);
+            group.ExtractProperties(this.dockSite, this.dockLocation, this.unpinnedTray);
         }
 
         /// <summary>
@@ -406,10 +416,11 @@ namespace VALRELIO.Workflow.Designer.SandDock
                 this.Panel = panel;
                 this.ElementBefore = elementBefore;
                 this.ElementAfter = elementAfter;
-                // Only ActualWidth is recorded, and the drag delta code uses only
-                // HorizontalChange.
-                this.SizeBefore = elementBefore.ActualWidth;
-                this.SizeAfter = elementAfter.ActualWidth;
+                // The sizes are taken along the panel's axis: heights for stacked items, widths
+                // for items side by side.
+                bool vertical = panel.Orientation == Orientation.Vertical;
+                this.SizeBefore = vertical ? elementBefore.ActualHeight : elementBefore.ActualWidth;
+                this.SizeAfter = vertical ? elementAfter.ActualHeight : elementAfter.ActualWidth;
             }
         }
     }

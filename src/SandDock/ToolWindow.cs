@@ -186,7 +186,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
                     RefreshTabVisuals();
                     if (WindowGroup != null)
                     {
-                        WindowGroup.RefreshVisibleTabs();
+                        WindowGroup.RefreshCloseAvailability();
                     }
                 }
             }
@@ -225,12 +225,12 @@ namespace VALRELIO.Workflow.Designer.SandDock
                 {
                     if (dockSite != null)
                     {
-                        dockSite.UnregisterWindow(this);
+                        dockSite.RemoveWindow(this);
                     }
                     dockSite = value;
                     if (dockSite != null)
                     {
-                        dockSite.RegisterWindow(this);
+                        dockSite.AddWindow(this);
                     }
                 }
             }
@@ -505,7 +505,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
                         Metadata.DockedTabM.GroupId = Guid.NewGuid();
                     }
 
-                    windowGroup.Id = Metadata.DockedTabM.GroupId;
+                    windowGroup.Identifier = Metadata.DockedTabM.GroupId;
                     ProportionalPanel.SetWorkingSize(windowGroup, Metadata.DockedTabM.Size);
 
                     insertion.Container.Items.Insert(insertion.Position, windowGroup);
@@ -580,7 +580,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
             {
                 // No remembered group: the first group of the document container is used, and one
                 // is created when the container is empty.
-                WindowGroup[] groups = DockingManager.GetWindowGroups(DockSite.DocumentContainer);
+                WindowGroup[] groups = DockHelper.GetAllChildWindowGroups(DockSite.DocumentContainer);
                 
                 windowGroup = groups.Length > 0 ? groups[0] : null;
                 
@@ -696,7 +696,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
                     }
                     else
                     {
-                        FloatingWindow floatWindow = DockSite.FindFloatingWindow(Metadata.FloatWindowId);
+                        FloatingDockWindow floatWindow = DockSite.FindWindowManager(Metadata.FloatWindowId);
                         if (floatWindow == null)
                         {
                             // An Id is created once and kept in metadata so the same float window
@@ -706,12 +706,12 @@ namespace VALRELIO.Workflow.Designer.SandDock
                                 Metadata.FloatWindowId = Guid.NewGuid();
                             }
 
-                            floatWindow = DockSite.CreateFloatingWindow(Metadata.FloatWindowId);
-                            floatWindow.Location = new Point(bounds.X, bounds.Y);
-                            floatWindow.Size = new Size(bounds.Width, bounds.Height);
+                            floatWindow = DockSite.CreateWindowManager(Metadata.FloatWindowId);
+                            floatWindow.FloatingLocation = new Point(bounds.X, bounds.Y);
+                            floatWindow.FloatingSize = new Size(bounds.Width, bounds.Height);
                         }
 
-                        SplitInsertion insertion = DockingManager.CreateAndInsertSplitter(floatWindow.DockSite, Metadata.FloatingTabM.Path);
+                        SplitInsertion insertion = DockingManager.CreateAndInsertSplitter(floatWindow.DockContainer, Metadata.FloatingTabM.Path);
                         windowGroup = new WindowGroup(new ToolWindow[] { this });
                         ProportionalPanel.SetWorkingSize(windowGroup, Metadata.FloatingTabM.Size);
                         insertion.Container.Items.Insert(insertion.Position, windowGroup);
@@ -725,7 +725,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
                             Metadata.LastIsHidden = prevIsHidden;
                             IsDialog = true;
                             floatWindow.ToolWindow = this;
-                            floatWindow.Show();
+                            floatWindow.Show(DockSite.FloatingCanvas);
                         }
                         // Layout is forced so the new group has a size before OpenTab tries to
                         // focus or reveal it.
@@ -806,7 +806,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 
             // The dock update count is raised around the event so moves made inside handlers are
             // treated as nested updates, and finally restores it even when a handler throws.
-            DockingManager.IncrementDockUpdateCount();
+            ElementHelper.BeginUpdate();
 
             try
             {
@@ -817,7 +817,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
             }
             finally
             {
-                DockingManager.DecrementDockUpdateCount();
+                ElementHelper.EndUpdate();
             }
         }
 
@@ -1049,11 +1049,11 @@ namespace VALRELIO.Workflow.Designer.SandDock
 
         private void RecordFloatWindowMetadata()
         {
-            FloatingWindow window = DockingManager.GetFloatingWindow(this);
+            FloatingDockWindow window = DockingManager.GetFloatingWindow(this);
 
             if (window != null)
             {
-                Metadata.FloatWindowId = window.Id;
+                Metadata.FloatWindowId = window.WindowId;
             }
         }
 
@@ -1191,7 +1191,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
             // Only the closed-window path reaches here, so the active-window check runs only when
             // the window left every container.
             if (DockSite.LastActiveWindow == this)
-                DockSite.CheckNoActiveWindow();
+                DockSite.UpdateLastActiveWindow();
             OnDockSituationChanged(EventArgs.Empty);
         }
 
@@ -1210,7 +1210,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 
             if (DockSituation == DockSituation.Floating)
             {
-                FloatingWindow floatingWindow = DockingManager.GetFloatingWindow(this);
+                FloatingDockWindow floatingWindow = DockingManager.GetFloatingWindow(this);
                 if (floatingWindow != null)
                 {
                     floatingWindow.BringToFront();
@@ -1221,7 +1221,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
             // only when there is none, so the window itself never keeps focus ahead of its
             // content.
             IsTabStop = false;
-            Control control = DockingManager.GetFirstVisibleTabbableChild(this);
+            Control control = FocusHelper.FindFocusableControl(this);
             if (control != null)
             {
                 success = control.Focus();
@@ -1247,7 +1247,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
         {
             Metadata.LastFocused = DateTime.Now;
             if (DockSite != null)
-                DockSite.CheckNoActiveWindow();
+                DockSite.UpdateLastActiveWindow();
         }
 
         internal void OpenTab(bool selectAndActivate)
@@ -1264,7 +1264,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
                 }
                 if (windowGroup.IsCollapsed)
                 {
-                    windowGroup.OpenTab(this, selectAndActivate);
+                    windowGroup.ShowUnpinnedWindow(this, selectAndActivate);
                     return;
                 }
             }
@@ -1287,17 +1287,17 @@ namespace VALRELIO.Workflow.Designer.SandDock
             // leaves the window where it is.
             if (newValue.HasValue && (uiElement.WindowGroup != null))
             {
-                FloatingWindow floatingWindow = DockingManager.GetFloatingWindow(uiElement.WindowGroup);
+                FloatingDockWindow floatingWindow = DockingManager.GetFloatingWindow(uiElement.WindowGroup);
                 if (floatingWindow != null)
                 {
-                    floatingWindow.Location = newValue.Value;
+                    floatingWindow.FloatingLocation = newValue.Value;
                 }
             }
         }
 
         private void UpdateIsFocusWithin()
         {
-            IsFocusWithin = DockingManager.IsFocusWithin(this);
+            IsFocusWithin = FocusHelper.HasFocusWithin(this);
         }
 
         private int[] GetWindowGroupPath(WindowGroup windowGroup)
@@ -1323,10 +1323,10 @@ namespace VALRELIO.Workflow.Designer.SandDock
             ToolWindow uiElement = d as ToolWindow;
             if (uiElement.WindowGroup != null)
             {
-                FloatingWindow floatingWindow = DockingManager.GetFloatingWindow(uiElement.WindowGroup);
+                FloatingDockWindow floatingWindow = DockingManager.GetFloatingWindow(uiElement.WindowGroup);
                 if (floatingWindow != null)
                 {
-                    floatingWindow.Size = (Size)e.NewValue;
+                    floatingWindow.FloatingSize = (Size)e.NewValue;
                 }
             }
         }
@@ -1408,13 +1408,13 @@ namespace VALRELIO.Workflow.Designer.SandDock
                     // directly in the DockSite.
                     if (container.Parent == DockSite)
                     {
-                        DockedInfo[] zOrder = new DockedInfo[DockSite.DockedContainers.Count];
+                        DockedInfo[] zOrder = new DockedInfo[DockSite.DockedSplitContainers.Count];
 
-                        for (int i = 0; i < DockSite.DockedContainers.Count; i++)
+                        for (int i = 0; i < DockSite.DockedSplitContainers.Count; i++)
                         {
                             zOrder[i] = new DockedInfo()
                             {
-                                DockSide = DockSite.DockedContainers[i].Dock,
+                                DockSide = DockSite.DockedSplitContainers[i].Dock,
                                 Position = i
                             };
                         }
@@ -1426,7 +1426,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
                     {
                         // The position among same-side containers is stored; IndexOf gives -1 if
                         // this container is not in the sorted list.
-                        SplitContainer[] containers = DockSite.GetSameDockContainersSorted(Metadata.LastFixedDockSide);
+                        SplitContainer[] containers = DockSite.DockedSplitContainersThatTouch(Metadata.LastFixedDockSide);
                         Metadata.DockedTabM.ContainerCount = containers.Length;
                         Metadata.DockedTabM.ContainerIndex = Array.IndexOf<SplitContainer>(containers, container);
                     }
@@ -1438,7 +1438,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
         {
             if (WindowGroup != null)
             {
-                tabMetadata.GroupId = WindowGroup.Id;
+                tabMetadata.GroupId = WindowGroup.Identifier;
                 tabMetadata.Index = WindowGroup.Windows.IndexOf(this);
                 tabMetadata.Size = ProportionalPanel.GetWorkingSize(WindowGroup);
                 tabMetadata.Path = GetWindowGroupPath(WindowGroup);
@@ -1460,7 +1460,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 
             if ((window.WindowGroup != null) && window.WindowGroup.SelectedWindow == window)
             {
-                window.WindowGroup.RefreshStatus();
+                window.WindowGroup.UpdateTitle();
             }
         }
 
@@ -1490,7 +1490,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
                 fixedDockSide = window.Metadata.LastFixedDockSide;
                 if (window.WindowGroup != null)
                 {
-                    groupId = window.WindowGroup.Id;
+                    groupId = window.WindowGroup.Identifier;
                 }
             }
 
@@ -1535,7 +1535,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
                         // group, is treated as unchanged.
                         unchanged = !((toolWindow.DockSituation == DockSituation.Docked) && (toolWindow.WindowGroup != null))
                             || (groupId == Guid.Empty)
-                            || (toolWindow.WindowGroup.Id == groupId);
+                            || (toolWindow.WindowGroup.Identifier == groupId);
                     }
                     else
                     {
@@ -1551,7 +1551,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
                     // stay recorded as active.
                     if ((toolWindow.DockSituation == DockSituation.None) && (toolWindow.DockSite != null) && (toolWindow.DockSite.LastActiveWindow == toolWindow))
                     {
-                        toolWindow.DockSite.CheckNoActiveWindow();
+                        toolWindow.DockSite.UpdateLastActiveWindow();
                     }
                 }
             }

@@ -119,7 +119,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
                 }
                 // The host is told before the Closing event is raised, so the host is notified
                 // even when the close is then cancelled.
-                parent.OnWindowClosing(this);
+                parent.CheckOpenModal(this);
                 CancelEventArgs e = new CancelEventArgs();
                 this.OnClosing(e);
                 if (e.Cancel)
@@ -129,14 +129,14 @@ namespace VALRELIO.Workflow.Designer.SandDock
                 // The modal state ends only after the Closing event has had its chance to cancel.
                 if (this.IsModal)
                 {
-                    parent.EndModal();
+                    parent.TearDownModal();
                 }
                 // If focus was inside this window, it moves to the next window. This window is
                 // then raised above that one, so the fade-out plays on top rather than behind the
                 // new active window.
                 if (FocusHelper.HasFocusWithin(this))
                 {
-                    Window window = parent.GetNextWindow(this);
+                    Window window = parent.FindMostRecentlyActivatedWindow(this);
                     if (window != null)
                     {
                         window.Activate();
@@ -230,15 +230,15 @@ namespace VALRELIO.Workflow.Designer.SandDock
             }
             if (this.SystemIconSplitter != null)
             {
-                this.SystemIconSplitter.OnDoubleClick -= new System.EventHandler(this.OnSystemIconDoubleClick);
+                this.SystemIconSplitter.DoubleClick -= new System.EventHandler(this.OnSystemIconDoubleClick);
             }
             if (this.MoveSplitter != null)
             {
                 this.MoveSplitter.DragStarted -= new DragStartedEventHandler(this.OnMoveSplitterDragStarted);
                 this.MoveSplitter.DragDelta -= new DragDeltaEventHandler(this.OnMoveSplitterDragDelta);
                 this.MoveSplitter.DragCompleted -= new DragCompletedEventHandler(this.OnMoveSplitterDragCompleted);
-                this.MoveSplitter.OnSingleClick -= new System.EventHandler(this.OnMoveSplitterSingleClick);
-                this.MoveSplitter.OnDoubleClick -= new System.EventHandler(this.OnMoveSplitterDoubleClick);
+                this.MoveSplitter.BeforeDrag -= new System.EventHandler(this.OnMoveSplitterSingleClick);
+                this.MoveSplitter.DoubleClick -= new System.EventHandler(this.OnMoveSplitterDoubleClick);
             }
             this.DetachEdgeSplitters(new Splitter[] { this.RightEdgeSplitter, this.LeftEdgeSplitter, this.TopEdgeSplitter, this.BottomEdgeSplitter });
             this.closeButton = base.GetTemplateChild("CloseButton") as Button;
@@ -257,9 +257,10 @@ namespace VALRELIO.Workflow.Designer.SandDock
             if (this.closeButton != null)
             {
                 this.closeButton.Click += new RoutedEventHandler(this.OnCloseButtonClick);
-                // Assumes this instance is a FloatingWindow with a hosted group and a selected
-                // window. For any other instance the cast yields null, and this line then throws.
-                this.closeButton.Visibility = (((object)this as FloatingWindow).HostedGroup.SelectedWindow.AllowClose ? Visibility.Visible : Visibility.Collapsed);
+                // A floating window whose single group shows a window that may not be closed
+                // hides the button; every other window keeps it.
+                FloatingDockWindow floating = this as FloatingDockWindow;
+                this.closeButton.Visibility = ((floating == null || floating.ActiveWindowGroup == null || floating.ActiveWindowGroup.SelectedWindow == null || floating.ActiveWindowGroup.SelectedWindow.AllowClose) ? Visibility.Visible : Visibility.Collapsed);
             }
             if (this.minimizeButton != null)
             {
@@ -271,15 +272,15 @@ namespace VALRELIO.Workflow.Designer.SandDock
             }
             if (this.SystemIconSplitter != null)
             {
-                this.SystemIconSplitter.OnDoubleClick += new System.EventHandler(this.OnSystemIconDoubleClick);
+                this.SystemIconSplitter.DoubleClick += new System.EventHandler(this.OnSystemIconDoubleClick);
             }
             if (this.MoveSplitter != null)
             {
                 this.MoveSplitter.DragStarted += new DragStartedEventHandler(this.OnMoveSplitterDragStarted);
                 this.MoveSplitter.DragDelta += new DragDeltaEventHandler(this.OnMoveSplitterDragDelta);
                 this.MoveSplitter.DragCompleted += new DragCompletedEventHandler(this.OnMoveSplitterDragCompleted);
-                this.MoveSplitter.OnSingleClick += new System.EventHandler(this.OnMoveSplitterSingleClick);
-                this.MoveSplitter.OnDoubleClick += new System.EventHandler(this.OnMoveSplitterDoubleClick);
+                this.MoveSplitter.BeforeDrag += new System.EventHandler(this.OnMoveSplitterSingleClick);
+                this.MoveSplitter.DoubleClick += new System.EventHandler(this.OnMoveSplitterDoubleClick);
             }
             this.AttachEdgeSplitters(new Splitter[] { this.RightEdgeSplitter, this.LeftEdgeSplitter, this.TopEdgeSplitter, this.BottomEdgeSplitter });
             // Brings every piece of template state up to date with the current property values,
@@ -354,7 +355,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
         public void Show()
         {
             this.EnsureDefaultHost();
-            this.Show(WindowHost.DefaultHost);
+            this.Show(WindowHost.defaultWindowHost);
         }
 
         public void Show(WindowHost canvas)
@@ -365,7 +366,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
         public void ShowModal()
         {
             this.EnsureDefaultHost();
-            this.ShowModal(WindowHost.DefaultHost);
+            this.ShowModal(WindowHost.defaultWindowHost);
         }
 
         public void ShowModal(WindowHost canvas)
@@ -396,7 +397,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
                     splitter.DragStarted += new DragStartedEventHandler(this.OnEdgeSplitterDragStarted);
                     splitter.DragDelta += new DragDeltaEventHandler(this.OnEdgeSplitterDragDelta);
                     splitter.DragCompleted += new DragCompletedEventHandler(this.OnEdgeSplitterDragCompleted);
-                    splitter.OnSingleClick += new System.EventHandler(this.OnEdgeSplitterSingleClick);
+                    splitter.BeforeDrag += new System.EventHandler(this.OnEdgeSplitterSingleClick);
                 }
             }
         }
@@ -407,7 +408,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
         private void OnEdgeSplitterSingleClick(object sender, System.EventArgs e)
         {
             Splitter splitter = (Splitter) sender;
-            splitter.DragContainer = base.Parent as UIElement;
+            splitter.CoordinateSpace = base.Parent as UIElement;
             this.BringToFront();
             this.Activate();
             if ((this.ResizeMode == VALRELIO.Workflow.Designer.SandDock.ResizeMode.CanResize) && (this.WindowState == VALRELIO.Workflow.Designer.SandDock.WindowState.Restored))
@@ -416,7 +417,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
             }
         }
 
-        private static UIElement GetParentElement(UIElement element)
+        internal static UIElement GetParentElement(UIElement element)
         {
             UIElement visualParent = VisualTreeHelper.GetParent(element) as UIElement;
             if (visualParent != null)
@@ -592,7 +593,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
             {
                 this.DialogResult = VALRELIO.Workflow.Designer.SandDock.DialogResult.None;
                 this.ShowMinMaxButtons = false;
-                canvas.BeginModal(this);
+                canvas.SetUpModalContext(this);
             }
             canvas.Children.Add(this);
             this.BringToFront();
@@ -609,7 +610,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
             }
             if (modal)
             {
-                canvas.ShowModalOverlay(this);
+                canvas.SetUpModal(this);
             }
             // Set last, after the modal overlay is shown. Because DialogResult closes only when
             // IsOpen is true, setting a result during this setup does not close the window.
@@ -711,7 +712,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
                     splitter.DragStarted -= new DragStartedEventHandler(this.OnEdgeSplitterDragStarted);
                     splitter.DragDelta -= new DragDeltaEventHandler(this.OnEdgeSplitterDragDelta);
                     splitter.DragCompleted -= new DragCompletedEventHandler(this.OnEdgeSplitterDragCompleted);
-                    splitter.OnSingleClick -= new System.EventHandler(this.OnEdgeSplitterSingleClick);
+                    splitter.BeforeDrag -= new System.EventHandler(this.OnEdgeSplitterSingleClick);
                 }
             }
         }
@@ -837,7 +838,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 
         /// <summary>
         /// Reading WindowHost.Default is done only so that the default host exists before
-        /// DefaultHost is used.
+        /// defaultWindowHost is used.
         /// </summary>
         private void EnsureDefaultHost()
         {
@@ -857,7 +858,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
         {
             this.BringToFront();
             this.Activate();
-            this.MoveSplitter.DragContainer = base.Parent as UIElement;
+            this.MoveSplitter.CoordinateSpace = base.Parent as UIElement;
             if (this.AllowMove && (this.WindowState == VALRELIO.Workflow.Designer.SandDock.WindowState.Restored))
             {
                 this.CaptureRestoredBounds();

@@ -106,7 +106,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 				typeof(Size),
 				typeof(WindowGroup),
 				new PropertyMetadata(
-					ProportionalPanel.AutoSize,
+					ProportionalPanel.DefaultPanelSize,
 					WorkingSizeChanged));
 
 		/// <summary>
@@ -135,6 +135,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 		private bool _isFocusWithin;
 		private DockSite _dockSite;
 		private BlockMode _blockMode;
+		private ContainerLocation _containerLocation;
 		private UnpinnedTray _unpinnedTray;
 		private UnpinnedTray _activeUnpinnedTray;
 		private Button _pinButton;
@@ -197,7 +198,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 			{
 				// Take the group out of where it is now before putting it somewhere new, so it
 				// never has two parents.
-				SandDockManager.RemoveWindowGroup(this);
+				DockingManager.RemoveWindowGroup(this);
 
 				// A group with one window docks that window by itself. This group is then left out
 				// of the layout.
@@ -207,17 +208,17 @@ namespace VALRELIO.Workflow.Designer.SandDock
 				}
 				else
 				{
-					DockingSide nextSide = SandDockManager.ResolveDockingSituation(
+					SplitInsertion nextSide = DockingManager.CreateAndInsertSplitter(
                         this.SelectedWindow.DockSite, this.SelectedWindow.Metadata);
 					// The group takes the size the selected window last had when it was docked.
-					ProportionalPanel.SetWorkingSize(this, this.SelectedWindow.Metadata.FixedDockState.WorkingSize);
-					nextSide.Parent.Items.Insert(nextSide.AddIndex, this);
+					ProportionalPanel.SetWorkingSize(this, this.SelectedWindow.Metadata.DockedTabM.Size);
+					nextSide.Container.Items.Insert(nextSide.Position, this);
 
 					if (openMethod != WindowOpenMethod.Background)
 					{
 						// With Background the group is placed but not activated. Only
 						// OpenSelectActivate passes true.
-						this.SelectedWindow.Activate(openMethod == WindowOpenMethod.OpenSelectActivate);
+						this.SelectedWindow.OpenTab(openMethod == WindowOpenMethod.OpenSelectActivate);
 					}
 				}
 			}
@@ -233,7 +234,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 			this.WindowGroup_VerifyDockSite();
 			// The floating bounds come from the selected window's floating location and size.
 			// VerifyDockSite has already made sure SelectedWindow is not null.
-			this.Float(new Rect(this.SelectedWindow.GetFloatingLocation(), this.SelectedWindow.FloatingSize), openMethod);
+			this.Float(new Rect(this.SelectedWindow.FindFloatLocation(), this.SelectedWindow.FloatingSize), openMethod);
 		}
 
 
@@ -244,20 +245,20 @@ namespace VALRELIO.Workflow.Designer.SandDock
 			// A group that is already floating is left as it is.
 			if (this.SelectedWindow.DockSituation != DockSituation.Floating)
 			{
-				SandDockManager.RemoveWindowGroup(this);
+				DockingManager.RemoveWindowGroup(this);
 
-				DockingWindow newFloater = this.SelectedWindow.DockSite.AddFloatingWindow(Guid.NewGuid());
-                newFloater.Contents.Items.Add(this);
+				FloatingDockWindow newFloater = this.SelectedWindow.DockSite.CreateWindowManager(Guid.NewGuid());
+                newFloater.DockContainer.Items.Add(this);
 				newFloater.FloatingLocation = new Point(bounds.X, bounds.Y);
 				newFloater.FloatingSize = new Size(bounds.Width, bounds.Height);
 
-				newFloater.Show();
+				newFloater.Show(this.SelectedWindow.DockSite.FloatingCanvas);
 				// Lay out the new floater now so the activation below works on measured elements.
 				this.DockSite.UpdateLayout();
 
 				if (openMethod != WindowOpenMethod.Background)
 				{
-					this.SelectedWindow.Activate(openMethod == WindowOpenMethod.OpenSelectActivate);
+					this.SelectedWindow.OpenTab(openMethod == WindowOpenMethod.OpenSelectActivate);
 				}
 			}
 		} 
@@ -311,7 +312,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 			if (this._titlebarSplitter != null)
 			{
                 this._titlebarSplitter.DoubleClick -= new EventHandler(this.TitlebarSplitter_DoubleClick);
-                this._titlebarSplitter.DragCompleted -= new EventHandler(this.TitlebarSplitter_DragCompleted); 
+                this._titlebarSplitter.DragCompleted -= new DragCompletedEventHandler(this.TitlebarSplitter_DragCompleted); 
                 this._titlebarSplitter.DragDelta -= new DragDeltaEventHandler(this.TitlebarSplitter_DragDelta);
 			}
 
@@ -371,7 +372,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 			if (this._titlebarSplitter != null)
 			{
                 this._titlebarSplitter.DoubleClick += new EventHandler(this.TitlebarSplitter_DoubleClick);
-                this._titlebarSplitter.DragCompleted += new EventHandler(this.TitlebarSplitter_DragCompleted);
+                this._titlebarSplitter.DragCompleted += new DragCompletedEventHandler(this.TitlebarSplitter_DragCompleted);
 				this._titlebarSplitter.DragDelta += new DragDeltaEventHandler(this.TitlebarSplitter_DragDelta);
 			}
 
@@ -504,10 +505,10 @@ namespace VALRELIO.Workflow.Designer.SandDock
 					{
 						// Example: with 3 windows and index 2 selected, Min(3, 2) keeps index 2.
 						this.SelectedWindow = this.Windows[Math.Min(this.Windows.IndexOf(this.SelectedWindow) + 1, this.Windows.Count - 1)];
-						// Lay out first, because EnsureTabVisible needs the new tab's measured
-						// position.
+						// Lay out first, because EnsureTabElementVisible needs the new tab's
+						// measured position.
 						this.UpdateLayout();
-						this.SelectedWindow.EnsureTabVisible();
+						DockingManager.EnsureTabElementVisible(this.SelectedWindow.Tab);
 					}
 
 					// The key is marked handled even when no window is selected.
@@ -522,7 +523,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 						// Ctrl+PageUp moves to the previous tab. The index never goes below 0.
 						this.SelectedWindow = this.Windows[Math.Max(this.Windows.IndexOf(this.SelectedWindow) - 1, 0)];
 						this.UpdateLayout();
-						this.SelectedWindow.EnsureTabVisible();
+						DockingManager.EnsureTabElementVisible(this.SelectedWindow.Tab);
 					}
 
 					e.Handled = true;
@@ -565,10 +566,11 @@ namespace VALRELIO.Workflow.Designer.SandDock
                 // into the same spot.
                 int position = parent.Items.IndexOf(this);
 
-                // A Left or Right split, or a parent that is not Horizontal, wraps this group in a
-                // new SplitContainer placed where the group was. Otherwise the element goes
-                // straight into the parent next to the group.
-                if ((side != DockSide.Top && side != DockSide.Bottom) || parent.CalculateSplitterOrientation() != Orientation.Horizontal)
+                // A split across the parent's own direction (Top or Bottom in a parent that is not
+                // Horizontal, Left or Right in one that is not Vertical) wraps this group in a new
+                // SplitContainer placed where the group was. Otherwise the element goes straight
+                // into the parent next to the group.
+                if ((side == DockSide.Top || side == DockSide.Bottom) ? parent.CalculateSplitterOrientation() != Orientation.Horizontal : parent.CalculateSplitterOrientation() != Orientation.Vertical)
                 {
                     newContainer = new SplitContainer();
                     // The wrapper takes over the group's working size, so the parent's sharing of
@@ -580,8 +582,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
                 }
                 else
                 {
-                    // Here side can only be Top or Bottom, so only Bottom moves the element after
-                    // the group.
+                    // Right and Bottom put the element after the group.
                     if (side == DockSide.Right || side == DockSide.Bottom)
                     {
                         position++;
@@ -596,9 +597,9 @@ namespace VALRELIO.Workflow.Designer.SandDock
                 throw new ArgumentNullException("element");
             }
 
-            // Bottom puts the element after the group in the new container. Every other side puts
-            // it first.
-            index = side == DockSide.Bottom ? 1 : 0;
+            // Right and Bottom put the element after the group in the new container; Left and Top
+            // put it first.
+            index = (side == DockSide.Right || side == DockSide.Bottom) ? 1 : 0;
 
 
 			newContainer.Items.Insert(index, element);
@@ -619,9 +620,8 @@ namespace VALRELIO.Workflow.Designer.SandDock
 		{
 			if (this._unpinnedTray != null)
 			{
-				// EnsureUnpinnedWindowHidden takes the opposite flag, so the value is flipped
-				// here.
-				this._unpinnedTray.EnsureUnpinnedWindowHidden(!animate);
+				// HideGroup takes the opposite flag, so the value is flipped here.
+				this._unpinnedTray.HideGroup(!animate);
 			}
 		} 
 		#endregion
@@ -649,7 +649,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 				this.SelectedWindow = window;
 			}
 
-			// Pass the group's current dock site and block mode on to the new window.
+			// Pass the group's current dock site and location on to the new window.
 			this.OnDockSiteChanged(window);
 
 			this.UpdateTabVisibility();
@@ -660,7 +660,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 		{
 			// Clear the window's dock site first, so it no longer carries this group's settings
 			// once it leaves.
-			window.ExtractProperties(null, BlockMode.Normal);
+			window.OnWindowGroupChanged(null, ContainerLocation.None);
 
 			this.RemoveCanvasItemForWindow(window);
 
@@ -684,7 +684,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 			this.UpdateTabVisibility();
 			// Clear the tab last, because RemoveCanvasItemForWindow and the selection change above
 			// still use it.
-			window.TabForWindow = null;
+			window.Tab = null;
 		}
 
 
@@ -774,14 +774,14 @@ namespace VALRELIO.Workflow.Designer.SandDock
 				tab = new DocumentWindowTab(window);
 			}
 
-			// Wire up the window's TabForWindow property with the newly-created tab.
-			myWindow.TabForWindow = tab;
+			// Wire up the window's Tab property with the newly-created tab.
+			myWindow.Tab = tab;
 
 
 			// Ensure that this canvas item is in the appropriate selection state.
 			if (this.SelectedWindow == window)
 			{
-				window.TabForWindow.IsSelected = true;
+				window.Tab.IsSelected = true;
 			}
 		}
 
@@ -792,7 +792,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 			// inserts it later.
 			if (this.LayoutRoot != null)
 			{
-				this.LayoutRoot.Children.Insert(index, (UIElement)window.TabForWindow);
+				this.LayoutRoot.Children.Insert(index, (UIElement)window.Tab);
 				this.UpdateCanvasOrder();
 			}
 		}
@@ -816,12 +816,12 @@ namespace VALRELIO.Workflow.Designer.SandDock
 
 			// Both checks run before any docking move. Float and Dock use SelectedWindow.DockSite
 			// without checking it again.
-			SandDockManager.ThrowIfInvalidState();
+			DockingManager.CorrectWindowsDockState();
 		}
 
 
 
-		internal int GetLayoutRootDropPosition(InteractiveDocking.DockManagerState manager)
+		internal int GetLayoutRootDropPosition(InteractiveDocking.DockingInputArgs manager)
 		{
 			if (this._presenter != null)
 			{
@@ -931,7 +931,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 		#region private void UpdateFocusWithin()
 		private void UpdateFocusWithin()
 		{
-			this.IsFocusWithin = SandDockManager.HasFocusWithin(this);
+			this.IsFocusWithin = FocusHelper.HasFocusWithin(this);
 		} 
 		#endregion
 
@@ -984,8 +984,9 @@ namespace VALRELIO.Workflow.Designer.SandDock
 
 				if (this.IsCollapsed)
 				{
-					// This is the unpinned case. The tray gets animations for this group.
-					this.UnpinnedTray.EnsureAnimationsEnabled(this);
+					// This is the unpinned case. The tray shows the group and at once animates it
+					// out to its tab.
+					this.UnpinnedTray.OnGotFocus(this);
 				}
 
 				if (!this.IsCollapsed)
@@ -997,7 +998,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 
 					if (this.SelectedWindow != null)
 					{
-						this.SelectedWindow.EnsureTabVisible();
+						DockingManager.EnsureTabElementVisible(this.SelectedWindow.Tab);
 					}
 				}
 			}
@@ -1035,7 +1036,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 		{
 			// LostFocus also fires when focus moves between items in the list. The popup closes
 			// only when focus has left the list.
-			if (!SandDockManager.HasFocusWithin(this._windowListBox) && this._windowsPopup != null)
+			if (!FocusHelper.HasFocusWithin(this._windowListBox) && this._windowsPopup != null)
 			{
 				this._windowsPopup.IsOpen = false;
 			}
@@ -1047,7 +1048,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 		{
 			if (this.UnpinnedTray != null)
 			{
-				this.UnpinnedTray.ShowUnpinnedWindow(window, animate);
+				this.UnpinnedTray.ShowWindow(window, animate);
 			}
 		}
 
@@ -1063,7 +1064,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 		/// <summary>
 		/// Gets a value indicating whether the mouse is over the titlebar.
 		/// </summary>
-		internal bool IsMouseOverTitlebar(InteractiveDocking.DockManagerState manager)
+		internal bool IsMouseOverTitlebar(InteractiveDocking.DockingInputArgs manager)
 		{
 			if (this._titlebarSplitter != null)
 			{
@@ -1074,6 +1075,49 @@ namespace VALRELIO.Workflow.Designer.SandDock
 			{
 				return false;
 			}
+		}
+
+
+		/// <summary>
+		/// Gets a value indicating whether the mouse is over the titlebar or the tab strip.
+		/// </summary>
+		internal bool IsMouseOverTabbingArea(InteractiveDocking.DockingInputArgs args)
+		{
+			if (this.IsMouseOverTitlebar(args))
+			{
+				return true;
+			}
+
+			return this._tabStrip != null && this._tabStrip.Visibility == Visibility.Visible &&
+				new Rect(0, 0, this._tabStrip.RenderSize.Width, this._tabStrip.RenderSize.Height).Contains(args.GetPosition(this._tabStrip));
+		}
+
+
+		/// <summary>
+		/// Gets a value indicating whether another window can be tabbed into this group: it has a
+		/// tab panel and is not collapsed.
+		/// </summary>
+		internal bool IsTabRegionAvailable()
+		{
+			return this._windowTabPanel != null && !this.IsCollapsed;
+		}
+
+
+		internal void ActivateSelectedWindow()
+		{
+			if (this.SelectedWindow != null)
+			{
+				this.SelectedWindow.OpenTab(true);
+			}
+		}
+
+
+		/// <summary>
+		/// The group's place has changed, so it is arranged again.
+		/// </summary>
+		internal void InvalidateTopMDICardMaximizeIndicatorLocation()
+		{
+			this.InvalidateArrange();
 		}
 
 
@@ -1108,7 +1152,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 				ToolWindow[] windows = new ToolWindow[this.Windows.Count];
 				this.Windows.CopyTo(windows, 0);
 
-				using (new ToolWindow.TransitionScope(windows))
+				using (new ToolWindow.ToolTabNotifier(windows))
 				{
 					DockingRules rules = new DockingRules();
 					DockingRules[] windowRules = new DockingRules[this.Windows.Count];
@@ -1177,7 +1221,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
         {
             if (this.SelectedWindow != null)
             {
-                this.SelectedWindow.EnsureTabVisible();
+                DockingManager.EnsureTabElementVisible(this.SelectedWindow.Tab);
             }
 
             this._titlebarDragStart = new Point(0, 0);
@@ -1234,7 +1278,13 @@ namespace VALRELIO.Workflow.Designer.SandDock
 
 			var oldRoot = this._presenter;
 
-			// Detach the presenter while the tabs are recreated.
+			// Take the old tabs out of the panel, then detach the presenter while the tabs are
+			// recreated.
+
+			foreach (ToolWindow window in this.Windows)
+			{
+				this.RemoveCanvasItemForWindow(window);
+			}
 
 			this._presenter = null;
 
@@ -1247,9 +1297,15 @@ namespace VALRELIO.Workflow.Designer.SandDock
 			}
 
 
-			// Restore the _presenter to its previous value.
+			// Restore the _presenter to its previous value and put the new tabs in it.
 
 			this._presenter = oldRoot;
+
+			int index = 0;
+			foreach (ToolWindow window in this.Windows)
+			{
+				this.InsertCanvasItemForWindow(window, index++);
+			}
 		}
 
 
@@ -1304,7 +1360,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
             SplitContainer parent = group.Parent as SplitContainer;
             if (parent != null)
             {
-                parent.UpdateCollapsedState();
+                parent.RefreshLayout();
             }
 
             group.UpdateVisualState();
@@ -1312,9 +1368,9 @@ namespace VALRELIO.Workflow.Designer.SandDock
             // Update the tab visual states so they can make arrows point the proper way if needed.
             foreach (ToolWindow window in group.Windows)
             {
-                if (window.TabForWindow != null)
+                if (window.Tab != null)
                 {
-                    window.TabForWindow.SetLocationVisualState();
+                    window.Tab.SetLocationVisualState();
                 }
             }
 
@@ -1326,16 +1382,43 @@ namespace VALRELIO.Workflow.Designer.SandDock
         #endregion
 
 
-		internal void ExtractProperties(DockSite siteToUse, BlockMode userMode, UnpinnedTray tray)
+		internal void ExtractProperties(DockSite siteToUse, DockLocation location, UnpinnedTray tray)
 		{
 			this.DockSite = siteToUse;
 			// Set block mode and tray after the site. The tray setter runs UpdateLayoutRoot, and
-			// that uses the tab types made for the current block mode.
-			this.CurrentBlockMode = userMode;
+			// that uses the tab types made for the current block mode. Only the document area is
+			// a document block.
+			this.CurrentBlockMode = location == DockLocation.Document ? BlockMode.DocumentBlock : BlockMode.Normal;
 			this.UnpinnedTray = tray;
+			this._containerLocation = GetContainerLocation(location);
 
-			// Every window takes this group's site and block mode.
+			// Every window takes this group's site and location.
 			this.OnDockSiteChanged();
+		}
+
+
+		/// <summary>
+		/// Gives the window location for a container location; Fill and None place no window.
+		/// </summary>
+		private static ContainerLocation GetContainerLocation(DockLocation location)
+		{
+			switch (location)
+			{
+				case DockLocation.Left:
+					return ContainerLocation.DockedLeft;
+				case DockLocation.Right:
+					return ContainerLocation.DockedRight;
+				case DockLocation.Top:
+					return ContainerLocation.DockedTop;
+				case DockLocation.Bottom:
+					return ContainerLocation.DockedBottom;
+				case DockLocation.Document:
+					return ContainerLocation.Document;
+				case DockLocation.Floating:
+					return ContainerLocation.Floating;
+				default:
+					return ContainerLocation.None;
+			}
 		}
 
 
@@ -1350,7 +1433,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 
 		private void OnDockSiteChanged(ToolWindow window)
 		{
-			window.ExtractProperties(this._dockSite, this._blockMode);
+			window.OnWindowGroupChanged(this._dockSite, this._containerLocation);
 		}
 
 
@@ -1360,8 +1443,8 @@ namespace VALRELIO.Workflow.Designer.SandDock
 			{
 				// The index of the tab is read before it is removed. The result is -1 when there
 				// is no panel.
-				int oldIndex = this._presenter.Children.IndexOf((UIElement)window.TabForWindow);
-				this._presenter.Children.Remove((UIElement)window.TabForWindow);
+				int oldIndex = this._presenter.Children.IndexOf((UIElement)window.Tab);
+				this._presenter.Children.Remove((UIElement)window.Tab);
 
 				this.UpdateCanvasOrder();
 				return oldIndex;
@@ -1421,7 +1504,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 			{
 				// Set LayoutRoot before _activeUnpinnedTray. The LayoutRoot setter takes the group
 				// out of the tray that was active until now.
-				this.LayoutRoot = this.UnpinnedTray.GetLayoutRoot(this);
+				this.LayoutRoot = this.UnpinnedTray.GetElement(this);
 				this._activeUnpinnedTray = this.UnpinnedTray;
 				// Collapsed follows the layout root: unpinned with a tray means collapsed,
 				// anything else means normal.
@@ -1458,13 +1541,13 @@ namespace VALRELIO.Workflow.Designer.SandDock
 				WindowGroup_SelectWindow(oldWindow, false);
 				// The tab of a selected window must already exist. Selection is only set after
 				// AddCanvasItemForWindow has made the tab.
-				oldWindow.TabForWindow.IsSelected = false;
+				oldWindow.Tab.IsSelected = false;
 			}
 
 			if (newWindow != null)
 			{
 				WindowGroup_SelectWindow(newWindow, true);
-				newWindow.TabForWindow.IsSelected = true;
+				newWindow.Tab.IsSelected = true;
 			}
 
 			// Tab order, content, title and close button all follow the new selection. The
@@ -1473,6 +1556,11 @@ namespace VALRELIO.Workflow.Designer.SandDock
 			wg.UpdateContentPresenter();
 			wg.UpdateTitle();
 			wg.UpdateCloseAvailability();
+
+			if (wg.PopupLayoutChanged != null)
+			{
+				wg.PopupLayoutChanged(wg, EventArgs.Empty);
+			}
 
 			wg.OnSelectedWindowChanged(EventArgs.Empty);
         }
@@ -1506,9 +1594,9 @@ namespace VALRELIO.Workflow.Designer.SandDock
 					}
 				}
 
-				if (this.SelectedWindow != null && this.SelectedWindow.TabForWindow != null)
+				if (this.SelectedWindow != null && this.SelectedWindow.Tab != null)
 				{
-					Canvas.SetZIndex((UIElement)this.SelectedWindow.TabForWindow, this.Windows.Count + 1);
+					Canvas.SetZIndex((UIElement)this.SelectedWindow.Tab, this.Windows.Count + 1);
 				}
 			}
 		}
@@ -1713,7 +1801,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 
                         if (this._activeUnpinnedTray != null)
                         {
-                            this._activeUnpinnedTray.RemoveWindowGroup(this);
+                            this._activeUnpinnedTray.RemoveWindow(this);
                         }
 					}
 
@@ -1825,11 +1913,11 @@ namespace VALRELIO.Workflow.Designer.SandDock
 		{
 			this.Title = (this.SelectedWindow != null) ? this.SelectedWindow.Title : string.Empty;
 
-            // A group inside a floating DockingWindow also refreshes that window's title.
+            // A group inside a FloatingDockWindow also refreshes that window's title.
             SplitContainer parentContainer = this.Parent as SplitContainer;
             if (parentContainer != null)
             {
-                DockingWindow parentWindow = parentContainer.Parent as DockingWindow;
+                FloatingDockWindow parentWindow = parentContainer.Parent as FloatingDockWindow;
                 if (parentWindow != null)
                 {
                     parentWindow.UpdateTitle();
@@ -1858,7 +1946,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
             // With nothing selected no window is activated, but the popup still closes.
             if (this._windowListBox.SelectedIndex != -1)
             {
-                ((WindowInformation[])this._windowListBox.ItemsSource)[this._windowListBox.SelectedIndex].Window.Activate(true);
+                ((WindowInformation[])this._windowListBox.ItemsSource)[this._windowListBox.SelectedIndex].Window.OpenTab(true);
             }
 
             this._windowsPopup.IsOpen = false;
@@ -1899,6 +1987,12 @@ namespace VALRELIO.Workflow.Designer.SandDock
 		{
 			((WindowGroup)d).UpdateTitlebarVisualState();
 		}
+
+
+		/// <summary>
+		/// Tells a popup host showing this group that the size it needs may have changed.
+		/// </summary>
+		internal event EventHandler PopupLayoutChanged;
 
 
 		#region internal event EventHandler SelectedWindowChanged

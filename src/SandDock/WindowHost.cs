@@ -297,7 +297,8 @@ namespace VALRELIO.Workflow.Designer.SandDock
                 w.IsEnabled = false;
             }
 
-            if (modalContexts.Count == 0 && modalDisableElements != null)
+            // The controls outside the panel are disabled by the first modal context only.
+            if (modalContexts.Count == 1 && modalDisableElements != null)
             {
                 foreach (var e in modalDisableElements)
                 {
@@ -374,12 +375,12 @@ namespace VALRELIO.Workflow.Designer.SandDock
         }
 
         /// <summary>
-        /// The default host is inserted into the first ancestor grid found. All controls already in
+        /// The default host is added to the application's root grid. All controls already in
         /// that grid are recorded so that they are disabled while a modal window is open.
         /// </summary>
         private static void AttachDefaultWindowHost()
         {
-            Grid g = Util.Utility.FindFirstAncestor();
+            Grid g = Util.RootLayoutHelper.GetRootGrid();
             if (g == null)
             {			    
                 throw new InvalidOperationException(Properties.Resources.ExceptionDefaultWindowHost);
@@ -396,8 +397,8 @@ namespace VALRELIO.Workflow.Designer.SandDock
             defaultWindowHost = new WindowHost();
             defaultWindowHost.ModalDisableElements = ctrls;
 
-            // The host is inserted at child index 5 of that grid.
-            Util.Utility.InsertAtChildIndex(defaultWindowHost, 5);
+            // The host is added to that grid at z-index 5.
+            Util.RootLayoutHelper.AddToRootGrid(defaultWindowHost, 5);
 
         }
 
@@ -409,7 +410,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
             Window window = obj as Window;
             if (window != null)
             {
-                window.UpdateRestoredSize();
+                window.RefreshContentSize();
             }
         }
 
@@ -558,7 +559,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 
         private void SetUpTextBlock()
         {
-            if (!Licensing.DeveloperElementsLicenseManager.LicenseAsserted)
+            if (!Licensing.LicenseValidator.IsLicenseValid)
             {
                 if(textBlock == null)
                     textBlock = new TextBlock();
@@ -620,7 +621,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
         /// </summary>
         internal Window FindMostRecentlyActivatedWindow(Window notThisOne)
         {
-            foreach (Window w in FindAllWindows().Where(w => w != notThisOne).OrderByDescending(w => w.LastFocused))
+            foreach (Window w in FindAllWindows().Where(w => w != notThisOne).OrderByDescending(w => w.LastActivated))
             {
                 return w;
             }
@@ -704,11 +705,11 @@ namespace VALRELIO.Workflow.Designer.SandDock
         /// <summary>
         /// Defines the X attached property.
         /// </summary>
-        public static readonly DependencyProperty XProperty = DependencyProperty.RegisterAttached("X", typeof(double), typeof(WindowHost), new PropertyMetadata(Double.PositiveInfinity, arrangeable_PropertyChanged));
+        public static readonly DependencyProperty XProperty = DependencyProperty.RegisterAttached("X", typeof(double), typeof(WindowHost), new PropertyMetadata(Double.NaN, arrangeable_PropertyChanged));
 
         /// <summary>
         /// Defines the Y attached property.
         /// </summary>
-        public static readonly DependencyProperty YProperty = DependencyProperty.RegisterAttached("Y", typeof(double), typeof(WindowHost), new PropertyMetadata(Double.PositiveInfinity, arrangeable_PropertyChanged));
+        public static readonly DependencyProperty YProperty = DependencyProperty.RegisterAttached("Y", typeof(double), typeof(WindowHost), new PropertyMetadata(Double.NaN, arrangeable_PropertyChanged));
     }
 }

@@ -139,7 +139,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.InteractiveDocking
         {
             // A targeted window group supplies the margin itself, overriding the hint type.
             if (TargetWindowGroup != null)
-                return TargetWindowGroup.GetHighlightRectMargin();
+                return TargetWindowGroup.GetContentMargin();
 
             switch (_hintType)
             {

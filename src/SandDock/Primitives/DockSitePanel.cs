@@ -68,7 +68,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 					Children.Add(dockSite.GetUnpinnedTray(DockSide.Top));
 					Children.Add(dockSite.GetUnpinnedTray(DockSide.Bottom));
 					
-					foreach (DockedSplitContainer splitContainer in dockSite.SplitContainers)
+					foreach (DockedSplitContainer splitContainer in dockSite.DockedSplitContainers)
 					{
 						AddContainer(splitContainer);
 					}
@@ -78,10 +78,10 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 						Children.Add(dockSite.VisualContent);
 					}
 					
-					Children.Add(dockSite.GetPopupWindowHost(DockSide.Left));
-					Children.Add(dockSite.GetPopupWindowHost(DockSide.Right));
-					Children.Add(dockSite.GetPopupWindowHost(DockSide.Top));
-					Children.Add(dockSite.GetPopupWindowHost(DockSide.Bottom));
+					Children.Add(dockSite.GetAutoHideHost(DockSide.Left));
+					Children.Add(dockSite.GetAutoHideHost(DockSide.Right));
+					Children.Add(dockSite.GetAutoHideHost(DockSide.Top));
+					Children.Add(dockSite.GetAutoHideHost(DockSide.Bottom));
 					
 					// The watermark becomes a child only here. It is still measured and arranged
 					// on every pass even when it is not a child.
@@ -123,38 +123,38 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 				// width, so it overlays the docked panes and content. For example, with width 800
 				// and a 24-wide left tray, the host is placed at x=24 and the client area becomes
 				// x=24, width 776.
-				PopupWindowHost popupWindowHost = dockSite.GetPopupWindowHost(DockSide.Left);
+				PopupWindowHost popupWindowHost = dockSite.GetAutoHideHost(DockSide.Left);
 				popupWindowHost.Arrange(new Rect(clientBounds.Left, clientBounds.Top, popupWindowHost.DesiredSize.Width, clientBounds.Height));
 
 				unpinnedTray = dockSite.GetUnpinnedTray(DockSide.Right);
 				unpinnedTray.Arrange(new Rect(clientBounds.Right - unpinnedTray.DesiredSize.Width, clientBounds.Top, unpinnedTray.DesiredSize.Width, clientBounds.Height));
 				clientBounds.Width -= unpinnedTray.DesiredSize.Width;
-				popupWindowHost = dockSite.GetPopupWindowHost(DockSide.Right);
+				popupWindowHost = dockSite.GetAutoHideHost(DockSide.Right);
 				popupWindowHost.Arrange(new Rect(clientBounds.Right - popupWindowHost.DesiredSize.Width, clientBounds.Top, popupWindowHost.DesiredSize.Width, clientBounds.Height));
 
 				unpinnedTray = dockSite.GetUnpinnedTray(DockSide.Top);
 				unpinnedTray.Arrange(new Rect(clientBounds.Left, clientBounds.Top, clientBounds.Width, unpinnedTray.DesiredSize.Height));
 				clientBounds.Y += unpinnedTray.DesiredSize.Height;
 				clientBounds.Height -= unpinnedTray.DesiredSize.Height;
-				popupWindowHost = dockSite.GetPopupWindowHost(DockSide.Top);
+				popupWindowHost = dockSite.GetAutoHideHost(DockSide.Top);
 				popupWindowHost.Arrange(new Rect(clientBounds.Left, clientBounds.Top, clientBounds.Width, popupWindowHost.DesiredSize.Height));
 
 				unpinnedTray = dockSite.GetUnpinnedTray(DockSide.Bottom);
 				unpinnedTray.Arrange(new Rect(clientBounds.Left, clientBounds.Bottom - unpinnedTray.DesiredSize.Height, clientBounds.Width, unpinnedTray.DesiredSize.Height));
 				clientBounds.Height -= unpinnedTray.DesiredSize.Height;
-				popupWindowHost = dockSite.GetPopupWindowHost(DockSide.Bottom);
+				popupWindowHost = dockSite.GetAutoHideHost(DockSide.Bottom);
 				popupWindowHost.Arrange(new Rect(clientBounds.Left, clientBounds.Bottom - popupWindowHost.DesiredSize.Height, clientBounds.Width, popupWindowHost.DesiredSize.Height));
 
 				// Earlier containers take the full remaining span, and later ones fit inside what
 				// is left. A Left pane of size 200 with a 4-wide splitter moves the client X by
 				// 204.
-				foreach (DockedSplitContainer splitContainer in dockSite.SplitContainers)
+				foreach (DockedSplitContainer splitContainer in dockSite.DockedSplitContainers)
 				{
 					// Every container here must have gone through AddContainer, or the splitters
 					// lookup throws KeyNotFoundException.
 					double size = splitContainer.ContentSize;
 
-					if (SplitContainer.IsVisible(splitContainer))
+					if (SplitContainer.HasVisibleContent(splitContainer))
 					{
 						switch (splitContainer.Dock)
 						{
@@ -232,27 +232,27 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 				unpinnedTray.Measure(availableSize);
 				availableSize.Width -= unpinnedTray.DesiredSize.Width;
 				returnSize.Width += unpinnedTray.DesiredSize.Width;
-				dockSite.GetPopupWindowHost(DockSide.Left).Measure(availableSize);
+				dockSite.GetAutoHideHost(DockSide.Left).Measure(availableSize);
 
 				unpinnedTray = dockSite.GetUnpinnedTray(DockSide.Right);
 				unpinnedTray.Measure(availableSize);
 				availableSize.Width -= unpinnedTray.DesiredSize.Width;
 				returnSize.Width += unpinnedTray.DesiredSize.Width;
-				dockSite.GetPopupWindowHost(DockSide.Right).Measure(availableSize);
+				dockSite.GetAutoHideHost(DockSide.Right).Measure(availableSize);
 
 				unpinnedTray = dockSite.GetUnpinnedTray(DockSide.Top);
 				unpinnedTray.Measure(availableSize);
 				availableSize.Height -= unpinnedTray.DesiredSize.Height;
 				returnSize.Height += unpinnedTray.DesiredSize.Height;
-				dockSite.GetPopupWindowHost(DockSide.Top).Measure(availableSize);
+				dockSite.GetAutoHideHost(DockSide.Top).Measure(availableSize);
 
 				unpinnedTray = dockSite.GetUnpinnedTray(DockSide.Bottom);
 				unpinnedTray.Measure(availableSize);
 				availableSize.Height -= unpinnedTray.DesiredSize.Height;
 				returnSize.Height += unpinnedTray.DesiredSize.Height;
-				dockSite.GetPopupWindowHost(DockSide.Bottom).Measure(availableSize);
+				dockSite.GetAutoHideHost(DockSide.Bottom).Measure(availableSize);
 
-				foreach (DockedSplitContainer splitContainer in dockSite.SplitContainers)
+				foreach (DockedSplitContainer splitContainer in dockSite.DockedSplitContainers)
 				{
 					size = splitContainer.ContentSize;
 
@@ -260,7 +260,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 					// set before arrange reads it.
 					splitters[splitContainer].Measure(new Size(Double.PositiveInfinity, Double.PositiveInfinity));
 
-					if (SplitContainer.IsVisible(splitContainer))
+					if (SplitContainer.HasVisibleContent(splitContainer))
 					{
 						switch (splitContainer.Dock)
 						{
@@ -366,7 +366,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 			// does nothing.
 			dragInfo = null;
 
-			foreach (DockedSplitContainer splitContainer in DockSite.SplitContainers)
+			foreach (DockedSplitContainer splitContainer in DockSite.DockedSplitContainers)
 			{
 				if (splitters[splitContainer] == splitter)
 				{

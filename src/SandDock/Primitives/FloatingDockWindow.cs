@@ -65,6 +65,10 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
         {
             base.OnClosing(e);
 
+            // A Closing handler that cancelled leaves every child open.
+            if (e.Cancel)
+                return;
+
             ToolWindow[] childWindows = DockHelper.GetAllChildWindows(DockContainer);
 
             foreach (ToolWindow window in childWindows)
@@ -143,7 +147,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
         }
 
         /// <summary>
-        /// Wired to WindowGroupTitleChanged, so the window title follows the active group's
+        /// Wired to the group's SelectedWindowChanged, so the window title follows the active group's
         /// selected window.
         /// </summary>
         private void _windowGroup_SelectedWindowChanged(object sender, EventArgs e)
@@ -197,7 +201,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
             if (DockHelper.IsWindowFloating(this))
                 activeToolWindow = GetFirstActiveContainerTool();
 
-            using (new ToolWindow.ToolWindowSnapshot(DockHelper.GetAllChildWindows(DockContainer)))
+            using (new ToolWindow.ToolTabNotifier(DockHelper.GetAllChildWindows(DockContainer)))
             {
                 // Secondly, we'll dock all of the Window Group's Windows
                 WindowGroup[] childWindowGroups = DockHelper.GetAllChildWindowGroups(DockContainer);
@@ -245,7 +249,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
                     _dockSite.UpdateLayout();
 
                     // Tell the window to activate itself.
-                    activeToolWindow.Show(true);
+                    activeToolWindow.OpenTab(true);
                 }
             }
         }
@@ -295,7 +299,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
             }
 
             if (lastFocusedWindow != null)
-                lastFocusedWindow.Activate();
+                lastFocusedWindow.OpenTab(true);
         }
 
         #endregion Private Methods 
@@ -357,16 +361,16 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
                 {
                     if (DockContainer != null)
                     {
-                        DockContainer.SelectedWindowChanged -= DockContainer_SelectedWindowChanged;
-                        DockContainer.SetDockContext(null, DockHitArea.None, null, 0);
+                        DockContainer.ItemsCollectionChanged -= DockContainer_SelectedWindowChanged;
+                        DockContainer.SetDockContext(null, DockLocation.None, null, 0);
                     }
 
                     Content = value;
 
                     if (DockContainer != null)
                     {
-                        DockContainer.SetDockContext(_dockSite, DockHitArea.Floating, null, 0);
-                        DockContainer.SelectedWindowChanged += DockContainer_SelectedWindowChanged;
+                        DockContainer.SetDockContext(_dockSite, DockLocation.Floating, null, 0);
+                        DockContainer.ItemsCollectionChanged += DockContainer_SelectedWindowChanged;
                     }
 
                     ApplyToolWindowGroupIfOnlyOneExists();
@@ -401,7 +405,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
                     if (_windowGroup != null)
                     {
                         _windowGroup.ShowTitlebar = true;
-                        _windowGroup.WindowGroupTitleChanged -= _windowGroup_SelectedWindowChanged;
+                        _windowGroup.SelectedWindowChanged -= _windowGroup_SelectedWindowChanged;
                     }
 
                     _windowGroup = value;
@@ -409,7 +413,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
                     if (_windowGroup != null)
                     {
                         _windowGroup.ShowTitlebar = false;
-                        _windowGroup.WindowGroupTitleChanged += _windowGroup_SelectedWindowChanged;
+                        _windowGroup.SelectedWindowChanged += _windowGroup_SelectedWindowChanged;
                     }
 
                     UpdateTitle();

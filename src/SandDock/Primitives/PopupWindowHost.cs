@@ -66,7 +66,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
                 this.splitter.DragStarted -= new DragStartedEventHandler(this.OnSplitterDragStarted);
                 this.splitter.DragDelta -= new DragDeltaEventHandler(this.OnSplitterDragDelta);
                 this.splitter.DragCompleted -= new DragCompletedEventHandler(this.OnSplitterDragCompleted);
-                this.splitter.DragStarting -= new EventHandler(this.OnSplitterDragStarting);
+                this.splitter.BeforeDrag -= new EventHandler(this.OnSplitterDragStarting);
             }
             this.contentHost = base.GetTemplateChild("ContentHost") as Grid;
             this.splitter = base.GetTemplateChild("Splitter") as Splitter;
@@ -79,7 +79,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
                 this.splitter.DragStarted += new DragStartedEventHandler(this.OnSplitterDragStarted);
                 this.splitter.DragDelta += new DragDeltaEventHandler(this.OnSplitterDragDelta);
                 this.splitter.DragCompleted += new DragCompletedEventHandler(this.OnSplitterDragCompleted);
-                this.splitter.DragStarting += new EventHandler(this.OnSplitterDragStarting);
+                this.splitter.BeforeDrag += new EventHandler(this.OnSplitterDragStarting);
             }
             // The visual state follows the dock side; any side other than Left, Right or Top is
             // treated as Bottom.
@@ -125,7 +125,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
             System.Windows.Media.GeneralTransform transform;
             try
             {
-                transform = this.dockSite.TransformFromElement(this);
+                transform = this.dockSite.GetTransformToVisualWithDockSitePanel(this);
             }
             catch
             {
@@ -134,15 +134,15 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
             switch (this.dock)
             {
                 case DockSide.Left:
-                    return (((this.dockSite.ActualWidth - transform.Transform(new Point(base.ActualWidth, 0.0)).X) - ProportionalPanel.MinimumSize));
+                    return (((this.dockSite.ActualWidth - transform.Transform(new Point(base.ActualWidth, 0.0)).X) - ProportionalPanel.MinimumWorkingSize));
 
                 case DockSide.Top:
-                    return (((this.dockSite.ActualHeight - transform.Transform(new Point(0.0, base.ActualHeight)).Y) - ProportionalPanel.MinimumSize));
+                    return (((this.dockSite.ActualHeight - transform.Transform(new Point(0.0, base.ActualHeight)).Y) - ProportionalPanel.MinimumWorkingSize));
 
                 case DockSide.Bottom:
-                    return (transform.Transform(new Point(0.0, 0.0)).Y - ProportionalPanel.MinimumSize);
+                    return (transform.Transform(new Point(0.0, 0.0)).Y - ProportionalPanel.MinimumWorkingSize);
             }
-            return (transform.Transform(new Point(0.0, 0.0)).X - ProportionalPanel.MinimumSize);
+            return (transform.Transform(new Point(0.0, 0.0)).X - ProportionalPanel.MinimumWorkingSize);
         }
 
         private void OnSplitterDragCompleted(object sender, DragCompletedEventArgs e)
@@ -171,7 +171,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
         {
             // The splitter reports its movement relative to the parent of this host, not the host
             // itself, since the host is resized during the drag.
-            this.splitter.RelativeElement = (UIElement)base.Parent;
+            this.splitter.CoordinateSpace = (UIElement)base.Parent;
         }
 
         private void OnSplitterDragDelta(object sender, DragDeltaEventArgs e)
@@ -189,7 +189,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
                 }
                 // Example: start at 200 with MinimumSize m; the size stays at least m and grows by
                 // at most MaximumExpansion.
-                offset = Math.Min(Math.Max(offset, ProportionalPanel.MinimumSize - this.resizeInfo.InitialSize), this.resizeInfo.MaximumExpansion);
+                offset = Math.Min(Math.Max(offset, ProportionalPanel.MinimumWorkingSize - this.resizeInfo.InitialSize), this.resizeInfo.MaximumExpansion);
                 this.WindowGroup.SelectedWindow.PopupSize = this.resizeInfo.InitialSize + offset;
             }
         }

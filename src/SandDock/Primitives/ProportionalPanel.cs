@@ -17,13 +17,15 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
             double totalStar;
             double totalFixed = 0.0;
             this.ComputeTotals(out totalStar, out totalFixed);
-            double availableForStar = finalSize.Width - totalFixed;
+            // Vertical stacks the children top to bottom; Horizontal places them left to right.
+            bool vertical = this.Orientation == Orientation.Vertical;
+            double availableForStar = (vertical ? finalSize.Height : finalSize.Width) - totalFixed;
             double currentPosition = 0.0;
             foreach (FrameworkElement element in base.Children)
             {
                 Size workingSize = GetWorkingSize(element);
-                double length = workingSize.IsEmpty ? element.DesiredSize.Width : System.Math.Max((double)((workingSize.Width / totalStar) * availableForStar), MinimumWorkingSize);
-                element.Arrange(new Rect(currentPosition, 0.0, length, finalSize.Height));
+                double length = workingSize.IsEmpty ? (vertical ? element.DesiredSize.Height : element.DesiredSize.Width) : System.Math.Max((double)(((vertical ? workingSize.Height : workingSize.Width) / totalStar) * availableForStar), MinimumWorkingSize);
+                element.Arrange(vertical ? new Rect(0.0, currentPosition, finalSize.Width, length) : new Rect(currentPosition, 0.0, length, finalSize.Height));
                 currentPosition += length;
             }
             return finalSize;
@@ -75,13 +77,14 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
                 }
             }
             this.ComputeTotals(out totalStar, out totalFixed);
-            double availableForStar = System.Math.Max(availableSize.Width - totalFixed, 0.0);
+            bool vertical = this.Orientation == Orientation.Vertical;
+            double availableForStar = System.Math.Max((vertical ? availableSize.Height : availableSize.Width) - totalFixed, 0.0);
             foreach (FrameworkElement starElement in base.Children)
             {
                 Size workingSize = GetWorkingSize(starElement);
                 if (!workingSize.IsEmpty)
                 {
-                    starElement.Measure(new Size(((workingSize.Width / totalStar) * availableForStar), availableSize.Height));
+                    starElement.Measure(vertical ? new Size(availableSize.Width, (workingSize.Height / totalStar) * availableForStar) : new Size(((workingSize.Width / totalStar) * availableForStar), availableSize.Height));
                 }
             }
             return availableSize;

@@ -21,14 +21,14 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
         }
 
         /// <summary>
-        /// Picks the TabAppearance state and alignment from the parent rootPanel's dock side.
+        /// Picks the TabAppearance state and alignment from the parent PopupWindowArea's dock side.
         /// Transitions are never animated (false).
         /// </summary>
         protected internal override void SetLocationVisualState()
         {
-            if (this.Parent is rootPanel)
+            if (this.Parent is PopupWindowArea)
             {
-                DockSide dsk = ((rootPanel)this.Parent).dockSide;
+                DockSide dsk = ((PopupWindowArea)this.Parent).dockSide;
                 // Each dock side selects the visual state named for the opposite edge, while the
                 // alignment keeps the tab against the docked side. For example, Left gives
                 // "DockRight" with left alignment.

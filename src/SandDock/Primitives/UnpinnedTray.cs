@@ -93,7 +93,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 					SelectedGroup.SelectedWindow == window)
 				{
 					if (animate)
-						window.BringIntoRootVisual();
+						window.FocusTab();
 				}
 				else
 				{
@@ -115,7 +115,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 						group.UpdateLayout();
 						SelectedGroup = group;
 						if (animate)
-							window.BringIntoRootVisual();
+							window.FocusTab();
 						Animate(false);
 					}
 				}
@@ -140,30 +140,30 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 			{
 				case DockSide.Left:
 					if (hiding)
-						animation = CreateAnimation(0, -_popupWindowHost.ActualWidth, new Duration(TimeSpan.FromMilliseconds(_dockSite.HideAnimationDuration)));
+						animation = CreateAnimation(0, -_popupWindowHost.ActualWidth, new Duration(TimeSpan.FromMilliseconds(_dockSite.PopupAnimationTime)));
 					else
-						animation = CreateAnimation(-_popupWindowHost.ActualWidth, 0, new Duration(TimeSpan.FromMilliseconds(_dockSite.ShowAnimationDuration)));
+						animation = CreateAnimation(-_popupWindowHost.ActualWidth, 0, new Duration(TimeSpan.FromMilliseconds(_dockSite.AutoHideShowDuration)));
 					Storyboard.SetTargetProperty(animation, new PropertyPath(TranslateTransform.XProperty));
 					break;
 				case DockSide.Top:
 					if (hiding)
-						animation = CreateAnimation(0, -_popupWindowHost.ActualHeight, new Duration(TimeSpan.FromMilliseconds(_dockSite.HideAnimationDuration)));
+						animation = CreateAnimation(0, -_popupWindowHost.ActualHeight, new Duration(TimeSpan.FromMilliseconds(_dockSite.PopupAnimationTime)));
 					else
-						animation = CreateAnimation(-_popupWindowHost.ActualHeight, 0, new Duration(TimeSpan.FromMilliseconds(_dockSite.ShowAnimationDuration)));
+						animation = CreateAnimation(-_popupWindowHost.ActualHeight, 0, new Duration(TimeSpan.FromMilliseconds(_dockSite.AutoHideShowDuration)));
 					Storyboard.SetTargetProperty(animation, new PropertyPath(TranslateTransform.YProperty));
 					break;
 				case DockSide.Bottom:
 					if (hiding)
-						animation = CreateAnimation(0, _popupWindowHost.ActualHeight, new Duration(TimeSpan.FromMilliseconds(_dockSite.HideAnimationDuration)));
+						animation = CreateAnimation(0, _popupWindowHost.ActualHeight, new Duration(TimeSpan.FromMilliseconds(_dockSite.PopupAnimationTime)));
 					else
-						animation = CreateAnimation(_popupWindowHost.ActualHeight, 0, new Duration(TimeSpan.FromMilliseconds(_dockSite.ShowAnimationDuration)));
+						animation = CreateAnimation(_popupWindowHost.ActualHeight, 0, new Duration(TimeSpan.FromMilliseconds(_dockSite.AutoHideShowDuration)));
 					Storyboard.SetTargetProperty(animation, new PropertyPath(TranslateTransform.YProperty));
 					break;
 				default:
 					if (hiding)
-						animation = CreateAnimation(0, _popupWindowHost.ActualWidth, new Duration(TimeSpan.FromMilliseconds(_dockSite.HideAnimationDuration)));
+						animation = CreateAnimation(0, _popupWindowHost.ActualWidth, new Duration(TimeSpan.FromMilliseconds(_dockSite.PopupAnimationTime)));
 					else
-						animation = CreateAnimation(_popupWindowHost.ActualWidth, 0, new Duration(TimeSpan.FromMilliseconds(_dockSite.ShowAnimationDuration)));
+						animation = CreateAnimation(_popupWindowHost.ActualWidth, 0, new Duration(TimeSpan.FromMilliseconds(_dockSite.AutoHideShowDuration)));
 					Storyboard.SetTargetProperty(animation, new PropertyPath(TranslateTransform.XProperty));
 					break;
 			}
@@ -216,7 +216,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 				case DockSide.Left:
 					from = hiding ? 0 : -90;
 					to = hiding ? -90 : 0;
-					animation = CreateAnimation(from, to, new Duration(TimeSpan.FromMilliseconds(hiding ? _dockSite.HideAnimationDuration : _dockSite.ShowAnimationDuration)));
+					animation = CreateAnimation(from, to, new Duration(TimeSpan.FromMilliseconds(hiding ? _dockSite.PopupAnimationTime : _dockSite.AutoHideShowDuration)));
 					Storyboard.SetTargetProperty(animation, new PropertyPath(PlaneProjection.RotationYProperty));
 					// A center of 0 or 1 places the hinge on the docked edge, on the left or right
 					// side, at the top or bottom.
@@ -225,21 +225,21 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 				case DockSide.Right:
 					from = hiding ? 0 : 90;
 					to = hiding ? 90 : 0;
-					animation = CreateAnimation(from, to, new Duration(TimeSpan.FromMilliseconds(hiding ? _dockSite.HideAnimationDuration : _dockSite.ShowAnimationDuration)));
+					animation = CreateAnimation(from, to, new Duration(TimeSpan.FromMilliseconds(hiding ? _dockSite.PopupAnimationTime : _dockSite.AutoHideShowDuration)));
 					Storyboard.SetTargetProperty(animation, new PropertyPath(PlaneProjection.RotationYProperty));
 					planeProjection.CenterOfRotationX = 1;
 					break;
 				case DockSide.Top:
 					from = hiding ? 0 : 90;
 					to = hiding ? 90 : 0;
-					animation = CreateAnimation(from, to, new Duration(TimeSpan.FromMilliseconds(hiding ? _dockSite.HideAnimationDuration : _dockSite.ShowAnimationDuration)));
+					animation = CreateAnimation(from, to, new Duration(TimeSpan.FromMilliseconds(hiding ? _dockSite.PopupAnimationTime : _dockSite.AutoHideShowDuration)));
 					Storyboard.SetTargetProperty(animation, new PropertyPath(PlaneProjection.RotationXProperty));
 					planeProjection.CenterOfRotationY = 0;
 					break;
 				case DockSide.Bottom:
 					from = hiding ? 0 : -90;
 					to = hiding ? -90 : 0;
-					animation = CreateAnimation(from, to, new Duration(TimeSpan.FromMilliseconds(hiding ? _dockSite.HideAnimationDuration : _dockSite.ShowAnimationDuration)));
+					animation = CreateAnimation(from, to, new Duration(TimeSpan.FromMilliseconds(hiding ? _dockSite.PopupAnimationTime : _dockSite.AutoHideShowDuration)));
 					Storyboard.SetTargetProperty(animation, new PropertyPath(PlaneProjection.RotationXProperty));
 					planeProjection.CenterOfRotationY = 1;
 					break;
@@ -304,9 +304,9 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 
 			DoubleAnimation animation;
 			if (hiding)
-				animation = CreateAnimation(1, 0, new Duration(TimeSpan.FromMilliseconds(_dockSite.HideAnimationDuration)));
+				animation = CreateAnimation(1, 0, new Duration(TimeSpan.FromMilliseconds(_dockSite.PopupAnimationTime)));
 			else
-				animation = CreateAnimation(0, 1, new Duration(TimeSpan.FromMilliseconds(_dockSite.ShowAnimationDuration)));
+				animation = CreateAnimation(0, 1, new Duration(TimeSpan.FromMilliseconds(_dockSite.AutoHideShowDuration)));
 
 			storyboard.Children.Add(animation);
 			Storyboard.SetTargetProperty(animation, new PropertyPath(UIElement.OpacityProperty));
@@ -339,9 +339,9 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 
 			DoubleAnimation animation;
 			if (hiding)
-				animation = CreateAnimation(1, 0, new Duration(TimeSpan.FromMilliseconds(_dockSite.HideAnimationDuration)));
+				animation = CreateAnimation(1, 0, new Duration(TimeSpan.FromMilliseconds(_dockSite.PopupAnimationTime)));
 			else
-				animation = CreateAnimation(0, 1, new Duration(TimeSpan.FromMilliseconds(_dockSite.ShowAnimationDuration)));
+				animation = CreateAnimation(0, 1, new Duration(TimeSpan.FromMilliseconds(_dockSite.AutoHideShowDuration)));
 
 			Storyboard.SetTarget(animation, scale);
 			switch (_dock)
@@ -452,9 +452,9 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 		void OnTick(object sender, EventArgs e)
 		{
 			// Hide only when neither the tray nor the popup has the pointer, the popup is not
-			// active or holding focus, and no hide is already animating.
-			if (!IsMouseOver && !_popupWindowHost.IsMouseOver && !_popupWindowHost.IsActive &&
-				(_storyboard == null || !_hiding) && !FocusHelper.IsFocusWithin(_popupWindowHost))
+			// being resized or holding focus, and no hide is already animating.
+			if (!IsMouseOver && !_popupWindowHost.IsMouseOver && !_popupWindowHost.IsResizing &&
+				(_storyboard == null || !_hiding) && !FocusHelper.HasFocusWithin(_popupWindowHost))
 			{
 				// The timer stops before the hide starts; assigning a non-null SelectedGroup
 				// starts it again.

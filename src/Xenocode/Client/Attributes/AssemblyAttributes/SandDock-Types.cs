@@ -108,13 +108,13 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 				// press starts a new single click.
 				if (DateTime.Now > this.lastMouseDown.AddMilliseconds(500.0))
 				{
-					this.Window.MouseDownActivate(true);
+					this.Window.OpenTab(true);
 					e.Handled = true;
 					this.lastMouseDown = DateTime.Now;
 				}
 				else
 				{
-					this.Window.DoubleClickActivate();
+					this.Window.ToggleFloating();
 					e.Handled = true;
 				}
 			}
@@ -142,6 +142,8 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 				if (!rect.Contains(e.GetPosition(this)) && this.Window != null &&
 					this.Window.DockSite != null && !this.Window.WindowGroup.IsCollapsed)
 				{
+					// The press point is dropped, so later moves do not start another drag.
+					this.mouseDownPosition = new Point(-1, -1);
 					VALRELIO.Workflow.Designer.SandDock.InteractiveDocking.DockingManager interactiveDocking
 						= new VALRELIO.Workflow.Designer.SandDock.InteractiveDocking.DockingManager(this.Window.DockSite, this.Window);
 					interactiveDocking.Start();
@@ -394,7 +396,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 		{
 			foreach (DockedSplitContainer splitContainer in this)
 			{
-				dockSite.OnSplitContainerRemoved(splitContainer);
+				dockSite.DetachDockedSplitContainer(splitContainer);
 			}
 			base.ClearItems();
 		}
@@ -403,7 +405,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 		{
 			// The dock site is notified only after the item is in the collection.
 			base.InsertItem(index, item);
-			dockSite.OnSplitContainerAdded(item);
+			dockSite.ActivateDockedSplitContainer(item);
 		}
 
 		protected override void RemoveItem(int index)
@@ -411,7 +413,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 			// The item is read before removal because the index no longer refers to it afterwards.
 			DockedSplitContainer splitContainer = this[index];
 			base.RemoveItem(index);
-			dockSite.OnSplitContainerRemoved(splitContainer);
+			dockSite.DetachDockedSplitContainer(splitContainer);
 		}
 	}
 }
