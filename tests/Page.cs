@@ -1,0 +1,107 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Interop;
+using System.Windows.Media;
+using VALRELIO.Workflow.Designer.SandDock;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace VALRELIO.Workflow.Designer.Tests
+{
+    /// <summary>
+    /// The page a host builds: a root Grid holding a DockSite, whose content is a
+    /// DocumentContainer unless asked otherwise, on a 1000x700 plug-in.
+    /// </summary>
+    internal class Page
+    {
+        public readonly Grid Root = new Grid();
+        public readonly DockSite Site = new DockSite();
+
+        public Page(bool documents = true)
+        {
+            // The default WindowHost belongs to the root grid of the page that made it.
+            WindowHost.defaultWindowHost = null;
+            if (documents)
+                Site.Items.Add(new DocumentContainer());
+            Root.Children.Add(Site);
+            PluginHost.Start(Root, 1000, 700);
+        }
+
+        /// <summary>
+        /// A tool window of this site whose content is a button, so that it can take focus.
+        /// </summary>
+        public ToolWindow Window(string title)
+        {
+            return new ToolWindow(Site, title, new Button { Content = title });
+        }
+
+        public ToolWindow Docked(string title, DockSide side)
+        {
+            ToolWindow window = Window(title);
+            window.Dock(WindowOpenMethod.OpenSelectActivate, side);
+            PluginHost.UpdateLayout();
+            return window;
+        }
+
+        /// <summary>
+        /// The named template part inside the element.
+        /// </summary>
+        public static T Part<T>(DependencyObject element, string name) where T : FrameworkElement
+        {
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
+            {
+                DependencyObject child = VisualTreeHelper.GetChild(element, i);
+                T found = (child as FrameworkElement)?.Name == name ? child as T : Part<T>(child, name);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        public static T First<T>(DependencyObject element) where T : UIElement
+        {
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
+            {
+                DependencyObject child = VisualTreeHelper.GetChild(element, i);
+                T found = child as T ?? First<T>(child);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The element's bounds in root coordinates, after a layout pass.
+        /// </summary>
+        public static Rect Bounds(UIElement element)
+        {
+            PluginHost.UpdateLayout();
+            Point origin = element.TransformToVisual(null).Transform(new Point(0, 0));
+            return new Rect(origin, element.RenderSize);
+        }
+
+        public static Point Center(UIElement element)
+        {
+            Rect bounds = Bounds(element);
+            return new Point(bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2);
+        }
+
+        public static void Click(UIElement element)
+        {
+            PluginHost.Click(Center(element));
+        }
+
+        /// <summary>
+        /// Presses at the element's centre, moves by the offset in steps and releases there.
+        /// </summary>
+        public static void Drag(UIElement element, double dx, double dy)
+        {
+            Point start = Center(element);
+            PluginHost.MouseDown(start);
+            for (int step = 1; step <= 4; step++)
+                PluginHost.MouseMove(new Point(start.X + dx * step / 4, start.Y + dy * step / 4));
+            PluginHost.MouseUp(new Point(start.X + dx, start.Y + dy));
+        }
+    }
+}
