@@ -46,7 +46,7 @@ public static class Program
         Console.WriteLine("DockSite " + site.ActualWidth + "x" + site.ActualHeight);
         foreach (DockedSplitContainer container in site.Items.OfType<DockedSplitContainer>())
         {
-            Console.WriteLine("  docked " + container.Dock + ", size " + container.ContentSize + (container.ActualWidth > 0 ? "" : " (its groups are unpinned)"));
+            Console.WriteLine("  docked " + container.Dock + ", size " + container.ContentSize + (container.ActualWidth > 0 ? "" : ", hidden"));
             Print(container, "    ");
         }
         Console.WriteLine("  documents");
@@ -65,7 +65,7 @@ public static class Program
         {
             var group = item as WindowGroup;
             if (group != null)
-                Console.WriteLine(indent + "group " + group.ActualWidth + "x" + group.ActualHeight + ": " + string.Join(", ", group.Windows.Select(w => w.Title)));
+                Console.WriteLine(indent + "group " + (group.IsCollapsed ? "(unpinned)" : group.ActualWidth + "x" + group.ActualHeight) + ": " + string.Join(", ", group.Windows.Select(w => w.Title)));
             else
             {
                 Console.WriteLine(indent + "split");

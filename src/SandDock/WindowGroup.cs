@@ -505,10 +505,11 @@ namespace VALRELIO.Workflow.Designer.SandDock
 					{
 						// Example: with 3 windows and index 2 selected, Min(3, 2) keeps index 2.
 						this.SelectedWindow = this.Windows[Math.Min(this.Windows.IndexOf(this.SelectedWindow) + 1, this.Windows.Count - 1)];
-						// Lay out first, because EnsureTabElementVisible needs the new tab's
-						// measured position.
+						// Lay out first, because FocusTab scrolls the new tab into view from its
+						// measured position. The old window has left the tree with the focus, so
+						// the new one takes it and the next key still reaches this group.
 						this.UpdateLayout();
-						DockingManager.EnsureTabElementVisible(this.SelectedWindow.Tab);
+						this.SelectedWindow.FocusTab();
 					}
 
 					// The key is marked handled even when no window is selected.
@@ -523,7 +524,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 						// Ctrl+PageUp moves to the previous tab. The index never goes below 0.
 						this.SelectedWindow = this.Windows[Math.Max(this.Windows.IndexOf(this.SelectedWindow) - 1, 0)];
 						this.UpdateLayout();
-						DockingManager.EnsureTabElementVisible(this.SelectedWindow.Tab);
+						this.SelectedWindow.FocusTab();
 					}
 
 					e.Handled = true;

@@ -287,7 +287,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.InteractiveDocking
                         }
 
                         // or shall we create just one sub-tool window into which we can tab?
-                        if (TargetWindowGroup.IsMouseOverTabbingArea(args))
+                        if (_rules.AllowMerge && TargetWindowGroup.IsTabRegionAvailable() && TargetWindowGroup.IsMouseOverTabbingArea(args))
                             return new JoinWindowGroupOperation(_targetWindowGroup);
                     }
                     break;

@@ -70,6 +70,12 @@ namespace VALRELIO.Workflow.Designer.SandDock.InteractiveDocking
 
         public void Start()
         {
+            // While another element holds the mouse, such as a button being pressed, no drag
+            // starts.
+            _root = Application.Current.RootVisual;
+            if (!_root.CaptureMouse())
+                return;
+
             _dockSite.OnDockingStarted(new DockingStartedEventArgs(_dragSource, _rules));
 
             // Edge hints cover the site, the middle hint its content; a side the rules deny gets
@@ -87,11 +93,9 @@ namespace VALRELIO.Workflow.Designer.SandDock.InteractiveDocking
             _preview.SetPreview();
             _dockSite.LayoutRootGrid.UpdateLayout();
 
-            _root = Application.Current.RootVisual;
             _root.MouseMove += OnMouseMove;
             _root.MouseLeftButtonUp += OnMouseLeftButtonUp;
             _root.LostMouseCapture += OnLostMouseCapture;
-            _root.CaptureMouse();
         }
 
         private void AddHint(DockingHintType hintType, bool allowed, UIElement displayElement)

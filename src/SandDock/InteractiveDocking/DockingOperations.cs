@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows;
 
 namespace VALRELIO.Workflow.Designer.SandDock.InteractiveDocking
@@ -168,11 +169,13 @@ namespace VALRELIO.Workflow.Designer.SandDock.InteractiveDocking
         }
 
         /// <summary>
-        /// The windows go where the pointer is over the tabs, or after the last tab.
+        /// The windows go where the pointer is over the tabs, or after the last tab. Dragged
+        /// windows of the target before that point leave first, so it moves back by one for each.
         /// </summary>
         internal override void Execute(DockingInputArgs args, ToolWindow[] windows, WindowGroup group)
         {
-            int index = _target.GetLayoutRootDropPosition(args);
+            int dropPoint = _target.GetLayoutRootDropPosition(args);
+            int index = dropPoint - windows.Count(w => _target.Windows.IndexOf(w) >= 0 && _target.Windows.IndexOf(w) < dropPoint);
 
             foreach (ToolWindow window in windows)
                 SandDock.DockingManager.HideWindow(window);

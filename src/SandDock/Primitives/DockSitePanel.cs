@@ -162,26 +162,26 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 								splitContainer.Arrange(new Rect(clientBounds.Left, clientBounds.Top, size, clientBounds.Height));
 								splitters[splitContainer].Arrange(new Rect(clientBounds.Left + size, clientBounds.Top, splitters[splitContainer].DesiredSize.Width, clientBounds.Height));
 								clientBounds.X += (size + splitters[splitContainer].DesiredSize.Width);
-								clientBounds.Width -= (size + splitters[splitContainer].DesiredSize.Width);
+								clientBounds.Width = Math.Max(clientBounds.Width - (size + splitters[splitContainer].DesiredSize.Width), 0);
 								break;
 								
 							case DockSide.Right:
 								splitContainer.Arrange(new Rect(clientBounds.Right - size, clientBounds.Top, size, clientBounds.Height));
 								splitters[splitContainer].Arrange(new Rect(clientBounds.Right - size - splitters[splitContainer].DesiredSize.Width, clientBounds.Top, splitters[splitContainer].DesiredSize.Width, clientBounds.Height));
-								clientBounds.Width -= (size + splitters[splitContainer].DesiredSize.Width);
+								clientBounds.Width = Math.Max(clientBounds.Width - (size + splitters[splitContainer].DesiredSize.Width), 0);
 								break;
 								
 							case DockSide.Top:
 								splitContainer.Arrange(new Rect(clientBounds.Left, clientBounds.Top, clientBounds.Width, size));
 								splitters[splitContainer].Arrange(new Rect(clientBounds.Left, clientBounds.Top + size, clientBounds.Width, splitters[splitContainer].DesiredSize.Height));
 								clientBounds.Y += (size + splitters[splitContainer].DesiredSize.Height);
-								clientBounds.Height -= (size + splitters[splitContainer].DesiredSize.Height);
+								clientBounds.Height = Math.Max(clientBounds.Height - (size + splitters[splitContainer].DesiredSize.Height), 0);
 								break;
 								
 							case DockSide.Bottom:
 								splitContainer.Arrange(new Rect(clientBounds.Left, clientBounds.Bottom - size, clientBounds.Width, size));
 								splitters[splitContainer].Arrange(new Rect(clientBounds.Left, clientBounds.Bottom - size - splitters[splitContainer].DesiredSize.Height, clientBounds.Width, splitters[splitContainer].DesiredSize.Height));
-								clientBounds.Height -= (size + splitters[splitContainer].DesiredSize.Height);
+								clientBounds.Height = Math.Max(clientBounds.Height - (size + splitters[splitContainer].DesiredSize.Height), 0);
 								break;
 						}
 					}

@@ -89,8 +89,9 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 			WindowGroup group = window.WindowGroup;
 			if (group != null && _windows.ContainsKey(group))
 			{
+				// A group that is being hidden is no longer on show, so the request is parked below.
 				if (SelectedGroup != null &&
-					SelectedGroup.SelectedWindow == window)
+					SelectedGroup.SelectedWindow == window && !(_storyboard != null && _hiding))
 				{
 					if (animate)
 						window.FocusTab();
