@@ -122,9 +122,9 @@ namespace VALRELIO.Workflow.Designer.SandDock
                     _FloatingCanvas = WindowHost.Default;
                 return _FloatingCanvas;
             }
-            // Floating windows move from the old host to the new one. They are copied out before
-            // Clear, because Clear empties the collection being read. Null is rejected, since the
-            // getter would otherwise fall back to the default host.
+            // This site's floating windows move from the old host to the new one; the host's other
+            // children stay. Null is rejected, since the getter would otherwise fall back to the
+            // default host.
             set
             {
                 if (value == null)
@@ -133,8 +133,9 @@ namespace VALRELIO.Workflow.Designer.SandDock
                 var windows = new Window[0];
                 if (_FloatingCanvas != null)
                 {
-                    windows = _FloatingCanvas.Children.OfType<Window>().ToArray();
-                    _FloatingCanvas.Children.Clear();
+                    windows = GetToolWindowManagers().Where(w => VisualTreeHelper.GetParent(w) == _FloatingCanvas).ToArray();
+                    foreach (var window in windows)
+                        _FloatingCanvas.Children.Remove(window);
                 }
 
                 _FloatingCanvas = value;

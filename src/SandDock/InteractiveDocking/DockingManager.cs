@@ -28,6 +28,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.InteractiveDocking
         private DockingHint _groupHint;
         private PositionPreview _preview;
         private bool _finished;
+        private bool _moved;
 
         /// <summary>
         /// A tab drag moves its window alone.
@@ -112,6 +113,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.InteractiveDocking
         private void OnMouseMove(object sender, MouseEventArgs e)
         {
             Point position = e.GetPosition(null);
+            _moved = true;
 
             if (_floatingWindow != null)
             {
@@ -125,8 +127,10 @@ namespace VALRELIO.Workflow.Designer.SandDock.InteractiveDocking
 
         private void OnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            // A floating title starts its drag on the press; released without a move, it docks
+            // nothing.
             DockingInputArgs args = new DockingInputArgs(e.GetPosition(null));
-            DockingOperationBase operation = FindOperation(args);
+            DockingOperationBase operation = (_floatingWindow == null || _moved) ? FindOperation(args) : null;
             Finish();
 
             if (operation != null)
