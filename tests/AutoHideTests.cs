@@ -26,7 +26,7 @@ namespace VALRELIO.Workflow.Designer.Tests
 
             Assert.False(group.IsPinned);
             Assert.True(group.IsCollapsed);
-            WindowTab tabA = TabOf(page, a), tabB = TabOf(page, b);
+            WindowTab tabA = Page.TabOf(a), tabB = Page.TabOf(b);
             Assert.IsType<ToolWindowTab>(tabA);
             Assert.IsType<PopupWindowArea>(VisualTreeHelper.GetParent(tabA));
             Assert.Same(VisualTreeHelper.GetParent(tabA), VisualTreeHelper.GetParent(tabB));
@@ -46,7 +46,7 @@ namespace VALRELIO.Workflow.Designer.Tests
             a.IsPinned = true;
 
             Assert.False(group.IsCollapsed);
-            Assert.Same(Page.Part<WindowTabPanel>(group, "WindowTabPanel"), VisualTreeHelper.GetParent(TabOf(page, a)));
+            Assert.Same(Page.Part<WindowTabPanel>(group, "WindowTabPanel"), VisualTreeHelper.GetParent(Page.TabOf(a)));
             Assert.Equal(pinned, Page.Bounds(content));
         }
 
@@ -57,7 +57,7 @@ namespace VALRELIO.Workflow.Designer.Tests
             ToolWindow a = page.Docked("A", DockSide.Right);
             WindowGroup group = a.WindowGroup;
             group.IsPinned = false;
-            Hover(TabOf(page, a));
+            Hover(Page.TabOf(a));
             PluginHost.Advance(500);
             PopupWindowHost host = Ancestor<PopupWindowHost>(group);
 
@@ -76,7 +76,7 @@ namespace VALRELIO.Workflow.Designer.Tests
             ToolWindow a = page.Docked("A", DockSide.Left);
             a.IsPinned = false;
             PopupWindowHost host = LeftPopup(page);
-            WindowTab tab = TabOf(page, a);
+            WindowTab tab = Page.TabOf(a);
 
             Hover(tab);
             PluginHost.Advance(149);
@@ -110,12 +110,12 @@ namespace VALRELIO.Workflow.Designer.Tests
             a.IsPinned = false;
             PopupWindowHost host = LeftPopup(page);
 
-            Page.Click(Page.First<TextBlock>(TabOf(page, a)));
+            Page.Click(Page.First<TextBlock>(Page.TabOf(a)));
             Assert.Same(a, a.WindowGroup.SelectedWindow);
             Assert.Equal(225, Page.Bounds(host).Width);
 
             // Another tab of the shown group switches the window and the popup's size.
-            Page.Click(Page.First<TextBlock>(TabOf(page, b)));
+            Page.Click(Page.First<TextBlock>(Page.TabOf(b)));
             Assert.Same(b, host.WindowGroup.SelectedWindow);
             Assert.True(b.IsFocusWithin);
             Assert.Equal(300, Page.Bounds(host).Width);
@@ -140,11 +140,11 @@ namespace VALRELIO.Workflow.Designer.Tests
             a.IsPinned = false;
             b.IsPinned = false;
             PopupWindowHost host = LeftPopup(page);
-            Hover(TabOf(page, a));
+            Hover(Page.TabOf(a));
             PluginHost.Advance(150);
 
             // Asked for while A still slides in: the request waits for the animation.
-            Hover(TabOf(page, b));
+            Hover(Page.TabOf(b));
             PluginHost.Advance(550);
 
             Assert.Same(b.WindowGroup, host.WindowGroup);
@@ -159,7 +159,7 @@ namespace VALRELIO.Workflow.Designer.Tests
             ToolWindow a = page.Docked("A", DockSide.Left);
             a.IsPinned = false;
             PopupWindowHost host = LeftPopup(page);
-            WindowTab tab = TabOf(page, a);
+            WindowTab tab = Page.TabOf(a);
             double trayRight = Page.Bounds(Ancestor<UnpinnedTray>(tab)).Right;
             page.Site.AnimationType = PopupAnimationType.None;
 
@@ -186,7 +186,7 @@ namespace VALRELIO.Workflow.Designer.Tests
             ToolWindow a = page.Docked("A", DockSide.Left);
             a.IsPinned = false;
             PopupWindowHost host = LeftPopup(page);
-            Hover(TabOf(page, a));
+            Hover(Page.TabOf(a));
             PluginHost.Advance(150);
             Point start = Page.Center(Page.Part<Splitter>(host, "Splitter"));
 
@@ -209,7 +209,7 @@ namespace VALRELIO.Workflow.Designer.Tests
             ToolWindow a = page.Docked("A", DockSide.Left);
             a.IsPinned = false;
             PopupWindowHost host = LeftPopup(page);
-            WindowTab tab = TabOf(page, a);
+            WindowTab tab = Page.TabOf(a);
             Hover(tab);
             PluginHost.Advance(150 + 350);
 
@@ -240,24 +240,6 @@ namespace VALRELIO.Workflow.Designer.Tests
         private static void Hover(UIElement tab)
         {
             PluginHost.MouseMove(Page.Center(Page.First<TextBlock>(tab)));
-        }
-
-        private static WindowTab TabOf(Page page, ToolWindow window)
-        {
-            PluginHost.UpdateLayout();
-            return Find<WindowTab>(page.Root, t => t.Window == window);
-        }
-
-        private static T Find<T>(DependencyObject element, System.Func<T, bool> match) where T : class
-        {
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
-            {
-                DependencyObject child = VisualTreeHelper.GetChild(element, i);
-                T found = child is T t && match(t) ? t : Find(child, match);
-                if (found != null)
-                    return found;
-            }
-            return null;
         }
 
         private static T Ancestor<T>(DependencyObject element) where T : class

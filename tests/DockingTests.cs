@@ -210,6 +210,26 @@ namespace VALRELIO.Workflow.Designer.Tests
         }
 
         [Fact]
+        public void APaneEmptiedInsideAHandlerLeavesWhenTheHandlerEnds()
+        {
+            var page = new Page();
+            ToolWindow a = page.Docked("A", DockSide.Left);
+            ToolWindow b = page.Docked("B", DockSide.Right);
+            var pane = (DockedSplitContainer)a.WindowGroup.Parent;
+            bool stayedDuringHandler = false;
+            b.DockSituationChanged += (s, e) =>
+            {
+                a.Hide();
+                stayedDuringHandler = page.Site.Items.Contains(pane);
+            };
+
+            b.Close();
+
+            Assert.True(stayedDuringHandler);
+            Assert.DoesNotContain(pane, page.Site.Items.OfType<DockedSplitContainer>());
+        }
+
+        [Fact]
         public void TheGroupCloseButtonClosesTheSelectedWindow()
         {
             var page = new Page();

@@ -86,12 +86,12 @@ namespace VALRELIO.Workflow.Designer.Tests
             page.Window("E").OpenWith(WindowOpenMethod.OpenSelect, d);
 
             StartDrag(Tab(d));
-            DropOn(LeftHalf(TabOf(b)));
+            DropOn(LeftHalf(Page.TabOf(b)));
             Assert.Equal(new[] { a, d, b, c }, a.WindowGroup.Windows.ToArray());
 
             // Within its own group the window goes to the same place among the others.
             StartDrag(Tab(a));
-            DropOn(LeftHalf(TabOf(c)));
+            DropOn(LeftHalf(Page.TabOf(c)));
             Assert.Equal(new[] { d, b, a, c }, a.WindowGroup.Windows.ToArray());
         }
 
@@ -147,7 +147,7 @@ namespace VALRELIO.Workflow.Designer.Tests
             b.DockingRules = new DockingRules(true, true, false);
 
             StartDrag(Tab(b));
-            DropOn(LeftHalf(TabOf(a)));
+            DropOn(LeftHalf(Page.TabOf(a)));
 
             Assert.Equal(new[] { a }, a.WindowGroup.Windows.ToArray());
             Assert.Same(group, b.WindowGroup);
@@ -213,7 +213,7 @@ namespace VALRELIO.Workflow.Designer.Tests
             page.Site.DockingStarted += (s, e) => started++;
             page.Site.DockingStopped += (s, e) => stopped++;
 
-            Point press = Page.Center(Page.Part<Button>(TabOf(b), "CloseButton"));
+            Point press = Page.Center(Page.Part<Button>(Page.TabOf(b), "CloseButton"));
             PluginHost.MouseDown(press);
             PluginHost.MouseMove(new Point(press.X - 10, press.Y - 10));
             PluginHost.MouseUp(new Point(press.X - 200, press.Y - 100));
@@ -231,12 +231,7 @@ namespace VALRELIO.Workflow.Designer.Tests
         /// </summary>
         private static TextBlock Tab(ToolWindow window)
         {
-            return Page.First<TextBlock>(TabOf(window));
-        }
-
-        private static ToolWindowTab TabOf(ToolWindow window)
-        {
-            return Page.Part<WindowTabPanel>(window.WindowGroup, "WindowTabPanel").Children.OfType<ToolWindowTab>().Single(t => t.Window == window);
+            return Page.First<TextBlock>(Page.TabOf(window));
         }
 
         /// <summary>
@@ -277,7 +272,7 @@ namespace VALRELIO.Workflow.Designer.Tests
 
         private static List<DockingHint> Hints()
         {
-            return Descendants(Application.Current.RootVisual).OfType<DockingHint>().ToList();
+            return Page.Descendants(Application.Current.RootVisual).OfType<DockingHint>().ToList();
         }
 
         /// <summary>
@@ -286,19 +281,8 @@ namespace VALRELIO.Workflow.Designer.Tests
         private static FrameworkElement Target(DockingOperationType operation)
         {
             PluginHost.UpdateLayout();
-            return Hints().SelectMany(Descendants).OfType<FrameworkElement>()
+            return Hints().SelectMany(Page.Descendants).OfType<FrameworkElement>()
                 .SingleOrDefault(e => DockingHint.GetDockingOperation(e) == operation && e.ActualWidth > 0);
-        }
-
-        private static IEnumerable<DependencyObject> Descendants(DependencyObject element)
-        {
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
-            {
-                DependencyObject child = VisualTreeHelper.GetChild(element, i);
-                yield return child;
-                foreach (DependencyObject descendant in Descendants(child))
-                    yield return descendant;
-            }
         }
     }
 }

@@ -26,7 +26,7 @@ namespace VALRELIO.Workflow.Designer.Tests
             Window floating = Window.GetWindow(window);
             Assert.True(floating.IsOpen);
             Assert.Same(page.Site.FloatingCanvas, VisualTreeHelper.GetParent(floating));
-            Assert.Equal(new Point(100, 80), TopLeft(floating));
+            Assert.Equal(new Point(100, 80), Page.TopLeft(floating));
             Assert.Equal(new Size(300, 200), WindowHost.GetRestoredSize(floating));
             Assert.Equal(new Size(300, 200), SizeOf(window.WindowGroup));
             Assert.Equal("A", floating.Title);
@@ -50,7 +50,7 @@ namespace VALRELIO.Workflow.Designer.Tests
             Assert.Equal(DockSituation.Floating, window.DockSituation);
             Assert.NotEqual(Guid.Empty, id);
             Assert.Equal(id, window.Metadata.FloatWindowId);
-            Assert.Equal(location, TopLeft(Window.GetWindow(window)));
+            Assert.Equal(location, Page.TopLeft(Window.GetWindow(window)));
             Assert.Throws<InvalidOperationException>(() => new ToolWindow().Float(WindowOpenMethod.OpenSelect));
         }
 
@@ -69,7 +69,7 @@ namespace VALRELIO.Workflow.Designer.Tests
             Assert.Equal(new[] { a, b }, group.Windows.ToArray());
             Window floating = Window.GetWindow(group);
             Assert.Same(page.Site.FloatingCanvas, VisualTreeHelper.GetParent(floating));
-            Assert.Equal(new Point(50, 60), TopLeft(floating));
+            Assert.Equal(new Point(50, 60), Page.TopLeft(floating));
             Assert.Equal(new Size(250, 150), WindowHost.GetRestoredSize(floating));
             Assert.Empty(page.Site.Items.OfType<DockedSplitContainer>());
         }
@@ -85,13 +85,13 @@ namespace VALRELIO.Workflow.Designer.Tests
             Window floating = Window.GetWindow(a);
 
             a.FloatingLocation = new Point(200, 120);
-            Assert.Equal(new Point(200, 120), TopLeft(floating));
+            Assert.Equal(new Point(200, 120), Page.TopLeft(floating));
             Assert.Equal(new Point(200, 120), b.FloatingLocation);
 
             Page.Drag(Page.Part<Splitter>(floating, "MoveSplitter"), 40, 30);
 
             Assert.Equal(DockSituation.Floating, a.DockSituation);
-            Assert.Equal(new Point(240, 150), TopLeft(floating));
+            Assert.Equal(new Point(240, 150), Page.TopLeft(floating));
             Assert.Equal(new Point(240, 150), a.FloatingLocation);
             Assert.Equal(new Point(240, 150), b.FloatingLocation);
         }
@@ -129,13 +129,13 @@ namespace VALRELIO.Workflow.Designer.Tests
             // The title lies over the middle of the content, where a drag shows the tab hint.
             Point middle = Page.Center(page.Site.DocumentContainer), centre = Page.Center(title);
             window.FloatingLocation = new Point(400 + middle.X - centre.X, 300 + middle.Y - centre.Y);
-            Point location = TopLeft(floating);
+            Point location = Page.TopLeft(floating);
 
             PluginHost.Click(Page.Center(title));
 
             Assert.Equal(DockSituation.Floating, window.DockSituation);
             Assert.True(floating.IsOpen);
-            Assert.Equal(location, TopLeft(floating));
+            Assert.Equal(location, Page.TopLeft(floating));
         }
 
         [Fact]
@@ -275,11 +275,6 @@ namespace VALRELIO.Workflow.Designer.Tests
             PluginHost.Click(point);
         }
 
-        private static Point TopLeft(UIElement element)
-        {
-            Rect bounds = Page.Bounds(element);
-            return new Point(bounds.X, bounds.Y);
-        }
 
         private static Size SizeOf(UIElement element)
         {

@@ -24,13 +24,13 @@ namespace VALRELIO.Workflow.Designer.Tests
             WindowGroup group = a.WindowGroup;
             Assert.Same(b, group.SelectedWindow);
 
-            WindowTab tab = TabOf(page, a);
+            WindowTab tab = Page.TabOf(a);
             Page.Click(Page.First<TextBlock>(tab));
 
             Assert.Same(a, group.SelectedWindow);
             Assert.Same(a, Page.Part<ContentPresenter>(group, "ContentPresenter").Content);
             Assert.True(tab.IsSelected);
-            Assert.False(TabOf(page, b).IsSelected);
+            Assert.False(Page.TabOf(b).IsSelected);
             Assert.True(WindowGroup.GetIsSelected(a));
             Assert.True(a.IsFocusWithin);
         }
@@ -44,7 +44,7 @@ namespace VALRELIO.Workflow.Designer.Tests
             b.OpenWith(WindowOpenMethod.OpenSelect, a);
             c.OpenWith(WindowOpenMethod.OpenSelect, a);
             WindowGroup group = a.WindowGroup;
-            Page.Click(Page.First<TextBlock>(TabOf(page, a)));
+            Page.Click(Page.First<TextBlock>(Page.TabOf(a)));
 
             var seen = new List<ToolWindow>();
             for (int i = 0; i < 3; i++)
@@ -151,7 +151,7 @@ namespace VALRELIO.Workflow.Designer.Tests
             Assert.False(b.IsFocusWithin);
             Assert.False(b.WindowGroup.IsFocusWithin);
 
-            Page.Click(Page.First<TextBlock>(TabOf(page, d)));
+            Page.Click(Page.First<TextBlock>(Page.TabOf(d)));
             Assert.True(d.IsFocusWithin);
             Assert.False(a.IsFocusWithin);
             Assert.False(a.WindowGroup.IsFocusWithin);
@@ -170,7 +170,7 @@ namespace VALRELIO.Workflow.Designer.Tests
             ToolWindow b = page.Window("B");
             b.Title = "Second";
             b.OpenWith(WindowOpenMethod.OpenSelect, a);
-            WindowTab tab = TabOf(page, b);
+            WindowTab tab = Page.TabOf(b);
             Assert.IsType<ToolWindowTab>(tab);
             Assert.Equal("Second", Page.First<TextBlock>(tab).Text);
             Assert.Equal(Visibility.Collapsed, Page.Part<Image>(tab, "Image").Visibility);
@@ -198,29 +198,11 @@ namespace VALRELIO.Workflow.Designer.Tests
 
             ToolWindow doc = page.Window("Doc");
             doc.Document(WindowOpenMethod.OpenSelect);
-            Assert.Equal("Doc", Page.First<TextBlock>(Assert.IsType<DocumentWindowTab>(TabOf(page, doc))).Text);
+            Assert.Equal("Doc", Page.First<TextBlock>(Assert.IsType<DocumentWindowTab>(Page.TabOf(doc))).Text);
         }
 
         private class TestImage : ImageSource
         {
-        }
-
-        private static WindowTab TabOf(Page page, ToolWindow window)
-        {
-            PluginHost.UpdateLayout();
-            return Find(page.Root, window);
-        }
-
-        private static WindowTab Find(DependencyObject element, ToolWindow window)
-        {
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
-            {
-                DependencyObject child = VisualTreeHelper.GetChild(element, i);
-                WindowTab found = child is WindowTab tab && tab.Window == window ? tab : Find(child, window);
-                if (found != null)
-                    return found;
-            }
-            return null;
         }
     }
 }

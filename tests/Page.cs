@@ -1,8 +1,11 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Media;
 using VALRELIO.Workflow.Designer.SandDock;
+using VALRELIO.Workflow.Designer.SandDock.Primitives;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -45,30 +48,39 @@ namespace VALRELIO.Workflow.Designer.Tests
         }
 
         /// <summary>
+        /// The elements below the element in the visual tree, depth first.
+        /// </summary>
+        public static IEnumerable<DependencyObject> Descendants(DependencyObject element)
+        {
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
+            {
+                DependencyObject child = VisualTreeHelper.GetChild(element, i);
+                yield return child;
+                foreach (DependencyObject descendant in Descendants(child))
+                    yield return descendant;
+            }
+        }
+
+        /// <summary>
         /// The named template part inside the element.
         /// </summary>
         public static T Part<T>(DependencyObject element, string name) where T : FrameworkElement
         {
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
-            {
-                DependencyObject child = VisualTreeHelper.GetChild(element, i);
-                T found = (child as FrameworkElement)?.Name == name ? child as T : Part<T>(child, name);
-                if (found != null)
-                    return found;
-            }
-            return null;
+            return Descendants(element).OfType<T>().FirstOrDefault(e => e.Name == name);
         }
 
         public static T First<T>(DependencyObject element) where T : UIElement
         {
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
-            {
-                DependencyObject child = VisualTreeHelper.GetChild(element, i);
-                T found = child as T ?? First<T>(child);
-                if (found != null)
-                    return found;
-            }
-            return null;
+            return Descendants(element).OfType<T>().FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The tab that shows the window, wherever it is on the page.
+        /// </summary>
+        public static WindowTab TabOf(ToolWindow window)
+        {
+            PluginHost.UpdateLayout();
+            return Descendants(Application.Current.RootVisual).OfType<WindowTab>().FirstOrDefault(t => t.Window == window);
         }
 
         /// <summary>
@@ -79,6 +91,12 @@ namespace VALRELIO.Workflow.Designer.Tests
             PluginHost.UpdateLayout();
             Point origin = element.TransformToVisual(null).Transform(new Point(0, 0));
             return new Rect(origin, element.RenderSize);
+        }
+
+        public static Point TopLeft(UIElement element)
+        {
+            Rect bounds = Bounds(element);
+            return new Point(bounds.X, bounds.Y);
         }
 
         public static Point Center(UIElement element)

@@ -27,8 +27,8 @@ namespace VALRELIO.Workflow.Designer.Tests
 
             Assert.True(first.IsOpen);
             Assert.Same(host, VisualTreeHelper.GetParent(first));
-            Assert.Equal(new Point(0, 0), TopLeft(first));
-            Assert.Equal(new Point(28, 28), TopLeft(second));
+            Assert.Equal(new Point(0, 0), Page.TopLeft(first));
+            Assert.Equal(new Point(28, 28), Page.TopLeft(second));
             Assert.Equal(new Point(28, 28), new Point(WindowHost.GetX(second), WindowHost.GetY(second)));
             Rect bounds = Page.Bounds(centred);
             Assert.Equal(500, bounds.X + bounds.Width / 2, 6);
@@ -175,12 +175,12 @@ namespace VALRELIO.Workflow.Designer.Tests
             Window window = Make("A");
             window.Show(host);
             WindowHost.SetRestoredSize(window, new Size(300, 200));
-            Point start = TopLeft(window);
+            Point start = Page.TopLeft(window);
 
             Page.Drag(Page.Part<Splitter>(window, "MoveSplitter"), 120, 80);
             Assert.Equal(start.X + 120, WindowHost.GetX(window));
             Assert.Equal(start.Y + 80, WindowHost.GetY(window));
-            Assert.Equal(new Point(start.X + 120, start.Y + 80), TopLeft(window));
+            Assert.Equal(new Point(start.X + 120, start.Y + 80), Page.TopLeft(window));
 
             Page.Drag(Page.Part<Splitter>(window, "RightEdgeSplitter"), 50, 0);
             Assert.Equal(new Size(350, 200), WindowHost.GetRestoredSize(window));
@@ -227,12 +227,6 @@ namespace VALRELIO.Workflow.Designer.Tests
         private static Window Make(string title)
         {
             return new Window(title, new Button { Content = title });
-        }
-
-        private static Point TopLeft(UIElement element)
-        {
-            Rect bounds = Page.Bounds(element);
-            return new Point(bounds.X, bounds.Y);
         }
     }
 }
