@@ -225,6 +225,25 @@ namespace VALRELIO.Workflow.Designer.Tests
             Assert.Same(a.WindowGroup, host.WindowGroup);
         }
 
+        [Fact]
+        public void ClosingTheWindowShownInThePopupHidesThePopupAtOnce()
+        {
+            var page = new Page();
+            ToolWindow a = page.Docked("A", DockSide.Left);
+            ToolWindow b = page.Window("B");
+            b.OpenWith(WindowOpenMethod.OpenSelect, a);
+            a.IsPinned = false;
+            a.Open();
+            PluginHost.Advance(500);
+            PopupWindowHost host = LeftPopup(page);
+            Assert.Same(a.WindowGroup, host.WindowGroup);
+
+            a.Close();
+
+            Assert.Equal(Visibility.Collapsed, host.Visibility);
+            Assert.True(b.WindowGroup.IsCollapsed);
+        }
+
         /// <summary>
         /// The popup host of the left side: the first one in the site's panel.
         /// </summary>
