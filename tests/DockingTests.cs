@@ -142,6 +142,24 @@ namespace VALRELIO.Workflow.Designer.Tests
         }
 
         [Fact]
+        public void AReopenedDocumentComesBackAtTheIndexItLeftFrom()
+        {
+            var page = new Page();
+            page.Site.DocumentContainer.WindowOpenPosition = DocumentContainerWindowOpenPosition.Last;
+            ToolWindow readme = page.Window("Readme"), notes = page.Window("Notes"), todo = page.Window("Todo"), news = page.Window("News");
+            foreach (ToolWindow window in new[] { readme, notes, todo })
+                window.Document(WindowOpenMethod.OpenSelect);
+            page.Site.DocumentContainer.WindowOpenPosition = DocumentContainerWindowOpenPosition.First;
+            news.Document(WindowOpenMethod.OpenSelect);
+            WindowGroup group = todo.WindowGroup;
+
+            todo.Close();
+            todo.Open(WindowOpenMethod.OpenSelect);
+
+            Assert.Equal(new[] { news, readme, notes, todo }, group.Windows.ToArray());
+        }
+
+        [Fact]
         public void DocumentNeedsADocumentContainerAndADockSite()
         {
             var page = new Page(documents: false);

@@ -72,6 +72,11 @@ namespace VALRELIO.Workflow.Designer.Tests
             Assert.Equal(new Point(50, 60), Page.TopLeft(floating));
             Assert.Equal(new Size(250, 150), WindowHost.GetRestoredSize(floating));
             Assert.Empty(page.Site.Items.OfType<DockedSplitContainer>());
+            Assert.All(new[] { a, b }, w => Assert.Equal(new Size(250, 150), w.FloatingSize));
+
+            b.FloatingSize = new Size(182, 260);
+            Assert.Equal(new Size(182, 260), WindowHost.GetRestoredSize(floating));
+            Assert.Equal(new Size(182, 260), a.FloatingSize);
         }
 
         [Fact]

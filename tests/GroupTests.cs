@@ -134,7 +134,37 @@ namespace VALRELIO.Workflow.Designer.Tests
         }
 
         [Fact]
-        public void FocusMakesAWindowTheLastActiveOneUntilItCloses()
+        public void ADocumentGroupOffersItsListAndOptionsButtonsAtItsTabStrip()
+        {
+            var page = new Page();
+            page.Site.ShowWindowOptionsButton = true;
+            ToolWindow one = page.Window("Chapter 1"), two = page.Window("Chapter 2");
+            one.Document(WindowOpenMethod.OpenSelect);
+            two.Document(WindowOpenMethod.OpenSelect);
+            WindowGroup group = two.WindowGroup;
+            Assert.Same(group, one.WindowGroup);
+            var raised = new List<ShowWindowOptionsEventArgs>();
+            page.Site.ShowWindowOptions += (s, e) => raised.Add(e);
+            Rect strip = Page.Bounds(Page.Part<Grid>(group, "TabStrip"));
+            Assert.Equal(0, Page.Bounds(Page.Part<Border>(group, "TitlebarHost")).Height);
+
+            Button windows = Page.Part<Button>(group, "WindowsButton");
+            Assert.True(strip.Contains(Page.Center(windows)));
+            Page.Click(windows);
+            var popup = Page.Part<Popup>(group, "WindowsPopup");
+            Assert.True(popup.IsOpen);
+            Page.Click(Page.Descendants(popup.Child).OfType<ListBoxItem>().Single(item => item.Content.ToString() == "Chapter 1"));
+            Assert.False(popup.IsOpen);
+            Assert.Same(one, group.SelectedWindow);
+
+            Button options = Page.Part<Button>(group, "OptionsButton");
+            Assert.True(strip.Contains(Page.Center(options)));
+            Page.Click(options);
+            Assert.Same(one, Assert.Single(raised).Window);
+        }
+
+        [Fact]
+        public void FocusMarksAWindowAndItsGroupAndMakesItTheLastActiveOneUntilItCloses()
         {
             var page = new Page();
             ToolWindow a = page.Docked("A", DockSide.Left);
@@ -150,6 +180,9 @@ namespace VALRELIO.Workflow.Designer.Tests
             Assert.True(a.WindowGroup.IsFocusWithin);
             Assert.False(b.IsFocusWithin);
             Assert.False(b.WindowGroup.IsFocusWithin);
+            Assert.Equal("FocusWithin", Page.State(a.WindowGroup, "FocusState"));
+            Assert.Equal("FocusWithout", Page.State(b.WindowGroup, "FocusState"));
+            Assert.NotEqual(((SolidColorBrush)Page.Part<Grid>(b.WindowGroup, "Titlebar").Background).Color, ((SolidColorBrush)Page.Part<Grid>(a.WindowGroup, "Titlebar").Background).Color);
 
             Page.Click(Page.First<TextBlock>(Page.TabOf(d)));
             Assert.True(d.IsFocusWithin);

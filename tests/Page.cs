@@ -105,6 +105,15 @@ namespace VALRELIO.Workflow.Designer.Tests
             return new Point(bounds.X + bounds.Width / 2, bounds.Y + bounds.Height / 2);
         }
 
+        /// <summary>
+        /// The name of the control's current state in the named state group of its template.
+        /// </summary>
+        public static string State(Control control, string group)
+        {
+            var root = (FrameworkElement)VisualTreeHelper.GetChild(control, 0);
+            return VisualStateManager.GetVisualStateGroups(root).Cast<VisualStateGroup>().Single(g => g.Name == group).CurrentState.Name;
+        }
+
         public static void Click(UIElement element)
         {
             PluginHost.Click(Center(element));

@@ -23,6 +23,20 @@ namespace VALRELIO.Workflow.Designer.Tests
         }
 
         [Fact]
+        public void APaneResizedWithItsSplitterReopensAtItsNewSize()
+        {
+            var page = new Page();
+            ToolWindow props = page.Docked("Props", DockSide.Right);
+            Page.Drag(PaneSplitter(page, Pane(props)), -60, 0);
+
+            props.Close();
+            props.Open();
+
+            Assert.Equal(DockSide.Right, Pane(props).Dock);
+            Assert.Equal(260, Page.Bounds(Pane(props)).Width);
+        }
+
+        [Fact]
         public void APaneKeepsTenPixelsAndGrowsOnlyIntoTheFreeSpace()
         {
             var page = new Page();

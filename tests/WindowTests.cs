@@ -36,7 +36,7 @@ namespace VALRELIO.Workflow.Designer.Tests
         }
 
         [Fact]
-        public void APressBringsAWindowToTheFront()
+        public void APressBringsAWindowToTheFrontAndMarksItActive()
         {
             var page = new Page();
             WindowHost host = Host(page);
@@ -50,6 +50,9 @@ namespace VALRELIO.Workflow.Designer.Tests
             Assert.True(Canvas.GetZIndex(back) > Canvas.GetZIndex(front));
             Assert.True(back.IsActive);
             Assert.False(front.IsActive);
+            Assert.Equal("FocusWithin", Page.State(back, "FocusState"));
+            Assert.Equal("FocusWithout", Page.State(front, "FocusState"));
+            Assert.NotEqual(((SolidColorBrush)Page.Part<Grid>(front, "Titlebar").Background).Color, ((SolidColorBrush)Page.Part<Grid>(back, "Titlebar").Background).Color);
         }
 
         [Fact]
@@ -109,6 +112,23 @@ namespace VALRELIO.Workflow.Designer.Tests
             outer.DialogResult = DialogResult.OK;
             Assert.False(outer.IsOpen);
             Assert.True(page.Site.IsEnabled);
+        }
+
+        [Fact]
+        public void AnInnerModalLeavesTheOuterModalsWindowsDisabled()
+        {
+            var page = new Page();
+            Window palette = Make("Palette"), options = Make("Options"), confirm = Make("Confirm");
+            palette.Show();
+            options.ShowModal();
+            confirm.ShowModal();
+
+            confirm.DialogResult = DialogResult.OK;
+            Assert.True(options.IsEnabled);
+            Assert.False(palette.IsEnabled);
+
+            options.DialogResult = DialogResult.OK;
+            Assert.True(palette.IsEnabled);
         }
 
         [Fact]

@@ -23,7 +23,8 @@ namespace VALRELIO.Workflow.Designer.SandDock
         }
 
         /// <summary>
-        /// Takes the window out of its group. A group left empty leaves the layout, and so does
+        /// Records where the window is, so that it opens there again, and takes it out of its
+        /// group. A group left empty leaves the layout, and so does
         /// every container it leaves empty. A window that is closing while its group is shown in
         /// an auto-hide popup also hides that popup at once.
         /// </summary>
@@ -40,6 +41,9 @@ namespace VALRELIO.Workflow.Designer.SandDock
                 group.TriggerCollapse(false);
             }
 
+            // The group hands the window its present location again, which records the window's
+            // place there; the situation stays, so nothing is raised.
+            group.OnDockSiteChanged(window);
             group.Windows.Remove(window);
 
             if (group.Windows.Count == 0)

@@ -1047,13 +1047,9 @@ namespace VALRELIO.Workflow.Designer.SandDock
                 WindowHost.SetX(this, this.resizeTrackingData.StartX + x);
                 WindowHost.SetY(this, this.resizeTrackingData.StartY + y);
                 Size restoredSize = new Size(this.resizeTrackingData.StartWidth + widthChange, this.resizeTrackingData.StartHeight + heightChange);
+                // The new size raises OnSizeChanged through RestoredSize, so a drag pinned at a
+                // limit raises nothing.
                 WindowHost.SetRestoredSize(this, restoredSize);
-                // OnSizeChanged fires only when a clamp leaves a nonzero change, so a drag pinned
-                // at a limit raises nothing.
-                if ((widthChange != 0.0) || (heightChange != 0.0))
-                {
-                    this.OnSizeChanged();
-                }
             }
         }
 

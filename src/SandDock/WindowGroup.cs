@@ -1432,7 +1432,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 		}
 
 
-		private void OnDockSiteChanged(ToolWindow window)
+		internal void OnDockSiteChanged(ToolWindow window)
 		{
 			window.OnWindowGroupChanged(this._dockSite, this._containerLocation);
 		}

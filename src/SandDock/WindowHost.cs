@@ -403,7 +403,8 @@ namespace VALRELIO.Workflow.Designer.SandDock
         }
 
         /// <summary>
-        /// Any change to the stored restored size is passed on to the window.
+        /// Any change to the stored restored size is passed on to the window, which is also told
+        /// that its size changed.
         /// </summary>
         private static void restored_PropertyChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
@@ -411,6 +412,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
             if (window != null)
             {
                 window.RefreshContentSize();
+                window.OnSizeChanged();
             }
         }
 
@@ -606,8 +608,9 @@ namespace VALRELIO.Workflow.Designer.SandDock
                 Blackout = SetUpBlackout(),
                 Window = window,
 
-                // Set up key objects
-                DisabledWindows = FindAllWindows()
+                // Set up key objects: only the windows still enabled, so that tearing this
+                // context down leaves those of an outer context disabled
+                DisabledWindows = FindAllWindows().Where(w => w.IsEnabled).ToList()
             };
             this.Children.Add(mc.Blackout);
             BringToFront(mc.Blackout);

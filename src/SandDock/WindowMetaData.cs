@@ -5,7 +5,8 @@ namespace VALRELIO.Workflow.Designer.SandDock
     using VALRELIO.Workflow.Designer.SandDock.Primitives;
 
     /// <summary>
-    /// What a tool window remembers about where it was, so that it can be put back there.
+    /// What a tool window remembers about where it was, recorded as it is placed and again as it
+    /// leaves, so that it can be put back there.
     /// </summary>
     public class WindowMetaData
     {
