@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using VALRELIO.Workflow.Designer.SandDock;
+using VALRELIO.Workflow.Designer.SandDock.Primitives;
 using Xunit;
 
 namespace VALRELIO.Workflow.Designer.Tests
@@ -139,6 +140,13 @@ namespace VALRELIO.Workflow.Designer.Tests
             Assert.Same(page.Site.DocumentContainer, a.WindowGroup.Parent);
             Assert.Equal(DockSituation.Document, c.DockSituation);
             Assert.Same(b, a.WindowGroup.SelectedWindow);
+
+            // Floated, the group's documents swap their tabs for tool window tabs, one each.
+            WindowGroup group = a.WindowGroup;
+            group.Float(WindowOpenMethod.Background);
+            PluginHost.UpdateLayout();
+            Assert.Equal(new[] { b, a, c }, Page.Descendants(group).OfType<WindowTab>().Select(t => t.Window).ToArray());
+            Assert.All(Page.Descendants(group).OfType<WindowTab>(), t => Assert.IsType<ToolWindowTab>(t));
         }
 
         [Fact]

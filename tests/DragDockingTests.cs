@@ -132,6 +132,10 @@ namespace VALRELIO.Workflow.Designer.Tests
 
             Assert.Equal(1, stopped);
             Assert.Empty(Hints());
+            // Hovering over the tab afterwards starts no second drag.
+            Point tab = Page.Center(Tab(b));
+            PluginHost.MouseMove(new Point(tab.X + 6, tab.Y));
+            Assert.Empty(Hints());
             Assert.Same(a.WindowGroup, b.WindowGroup);
             Assert.Equal(DockSituation.Docked, b.DockSituation);
         }

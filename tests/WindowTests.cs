@@ -168,6 +168,10 @@ namespace VALRELIO.Workflow.Designer.Tests
             Assert.Same(host, VisualTreeHelper.GetParent(window));
             PluginHost.Advance(250);
             Assert.Null(VisualTreeHelper.GetParent(window));
+
+            window.Show(host);
+            Assert.Equal(1.0, window.Opacity);
+            Assert.Equal(1.0, ((ScaleTransform)window.RenderTransform).ScaleX);
         }
 
         [Fact]

@@ -1279,8 +1279,9 @@ namespace VALRELIO.Workflow.Designer.SandDock
             {
                 return this.closeStoryboard;
             }
-            // Swapping the storyboard moves the Completed handler to the new one and starts it, so
-            // only one close animation is ever hooked at a time.
+            // Swapping the storyboard stops the old one, so its held fade and shrink no longer
+            // apply, and moves the Completed handler to the new one and starts it, so only one
+            // close animation is ever hooked at a time.
             set
             {
                 if (value != this.closeStoryboard)
@@ -1288,6 +1289,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
                     if (this.closeStoryboard != null)
                     {
                         this.closeStoryboard.Completed -= new System.EventHandler(this.OnCloseStoryboardCompleted);
+                        this.closeStoryboard.Stop();
                     }
                     this.closeStoryboard = value;
                     if (this.closeStoryboard != null)

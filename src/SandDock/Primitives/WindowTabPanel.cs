@@ -33,7 +33,8 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
         {
             double totalLength;
             double maxBreadth;
-            if ((this.Orientation == Orientation.Horizontal) && double.IsInfinity(availableSize.Width))
+            // Without AllowShrink, a horizontal strip keeps the tabs' natural widths at any width.
+            if ((this.Orientation == Orientation.Horizontal) && (double.IsInfinity(availableSize.Width) || !this.AllowShrink))
             {
                 totalLength = 0.0;
                 maxBreadth = 0.0;
