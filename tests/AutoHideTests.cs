@@ -48,6 +48,16 @@ namespace VALRELIO.Workflow.Designer.Tests
             Assert.False(group.IsCollapsed);
             Assert.Same(Page.Part<WindowTabPanel>(group, "WindowTabPanel"), VisualTreeHelper.GetParent(Page.TabOf(a)));
             Assert.Equal(pinned, Page.Bounds(content));
+
+            // A group split in beside the unpinned one shows; once it closes, the group below
+            // takes the whole height again.
+            ToolWindow below = page.Window("Below"), left = page.Window("L");
+            below.OpenBeside(WindowOpenMethod.OpenSelect, a, DockSide.Bottom);
+            a.IsPinned = false;
+            left.OpenBeside(WindowOpenMethod.OpenSelect, a, DockSide.Left);
+            Assert.Equal(tray.Right, Page.Bounds(left.WindowGroup).Left);
+            left.Close();
+            Assert.Equal(0, Page.Bounds(below.WindowGroup).Top);
         }
 
         [Fact]

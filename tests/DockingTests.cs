@@ -192,6 +192,11 @@ namespace VALRELIO.Workflow.Designer.Tests
             Assert.True(Page.Bounds(right.WindowGroup).Left >= bounds.Right);
             Assert.True(Page.Bounds(below.WindowGroup).Top >= bounds.Bottom);
             Assert.Same(a.WindowGroup, with.WindowGroup);
+            // A window put in another's place in the group's items takes its place in the group.
+            ToolWindow other = page.Window("Other");
+            a.WindowGroup.Items[1] = other;
+            Assert.Equal(new[] { a, other }, a.WindowGroup.Windows.ToArray());
+            Assert.Null(with.WindowGroup);
             Assert.Throws<InvalidOperationException>(() => page.Window("D").OpenBeside(WindowOpenMethod.OpenSelect, page.Window("Closed"), DockSide.Left));
             Assert.Throws<ArgumentNullException>(() => a.OpenWith(WindowOpenMethod.OpenSelect, null));
         }

@@ -122,6 +122,12 @@ namespace VALRELIO.Workflow.Designer.Tests
             int stopped = 0;
             page.Site.DockingStarted += (s, e) => rules = e.DockingRules;
             page.Site.DockingStopped += (s, e) => stopped++;
+            // A press on a tab released away from it leaves no drag for a later hover to start.
+            Point pressed = Page.Center(Tab(a));
+            PluginHost.MouseDown(pressed);
+            DropOn(new Point(pressed.X, pressed.Y + 200));
+            PluginHost.MouseMove(new Point(pressed.X + 6, pressed.Y));
+            Assert.Empty(Hints());
 
             StartDrag(Tab(b));
 

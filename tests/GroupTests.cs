@@ -228,6 +228,12 @@ namespace VALRELIO.Workflow.Designer.Tests
             PluginHost.UpdateLayout();
             Assert.Equal("Tab", Page.First<TextBlock>(tab).Text);
             Assert.Equal("Third", b.WindowGroup.Title);
+            // Cleared to null, it follows the title again.
+            b.TabText = null;
+            PluginHost.UpdateLayout();
+            b.Title = "Fourth";
+            PluginHost.UpdateLayout();
+            Assert.Equal("Fourth", Page.First<TextBlock>(tab).Text);
 
             ToolWindow doc = page.Window("Doc");
             doc.Document(WindowOpenMethod.OpenSelect);

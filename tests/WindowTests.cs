@@ -72,6 +72,8 @@ namespace VALRELIO.Workflow.Designer.Tests
         public void ShowModalDisablesTheRestUntilEscape()
         {
             var page = new Page();
+            var save = new Button { IsEnabled = false };
+            page.Root.Children.Add(save);
             Window other = Make("Other");
             other.Show();
             Window modal = Make("Modal");
@@ -92,6 +94,7 @@ namespace VALRELIO.Workflow.Designer.Tests
             Assert.False(modal.IsModal);
             Assert.True(other.IsEnabled);
             Assert.True(page.Site.IsEnabled);
+            Assert.False(save.IsEnabled);
         }
 
         [Fact]

@@ -85,10 +85,9 @@ namespace VALRELIO.Workflow.Designer.SandDock
             switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Add:
-                    if (this.proportionalPanel != null)
-                    {
-                        this.RebuildPanel();
-                    }
+                    // The ancestors are refreshed as well, since an added item can show this
+                    // container again.
+                    this.RefreshLayout();
                     this.PropagateDockContext();
                     break;
 
@@ -108,10 +107,9 @@ namespace VALRELIO.Workflow.Designer.SandDock
                         {
                             group.ExtractProperties(null, DockLocation.None, null);
                         }
-                        if (this.proportionalPanel != null)
-                        {
-                            this.RebuildPanel();
-                        }
+                        // The ancestors are refreshed as well, since a removal can leave only
+                        // collapsed items here.
+                        this.RefreshLayout();
                         break;
                     }
                 // Replace, Reset and other actions rebuild the panel and push the dock context

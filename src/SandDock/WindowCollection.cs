@@ -60,11 +60,16 @@ namespace VALRELIO.Workflow.Designer.SandDock
             return true;
         }
 
+        /// <summary>
+        /// Only the windows and their tabs go: the group clears this to rebuild it from its Items,
+        /// which are left as they are.
+        /// </summary>
         public void Clear()
         {
             foreach (ToolWindow window in windows.ToArray())
             {
-                Remove(window);
+                windows.Remove(window);
+                group.LayoutRoot_RemoveTabForWindow(window);
             }
         }
 

@@ -263,9 +263,9 @@ namespace VALRELIO.Workflow.Designer.SandDock
 
             // The controls outside the panel are enabled again only when the last modal context
             // closes.
-            if (modalContexts.Count == 0 && modalDisableElements != null)
+            if (modalContexts.Count == 0 && context.DisabledElements != null)
             {
-                foreach (var e in modalDisableElements)
+                foreach (var e in context.DisabledElements)
                 {
                     e.IsEnabled = true;
                 }
@@ -297,10 +297,12 @@ namespace VALRELIO.Workflow.Designer.SandDock
                 w.IsEnabled = false;
             }
 
-            // The controls outside the panel are disabled by the first modal context only.
+            // The controls outside the panel are disabled by the first modal context only, and
+            // only those still enabled are recorded, so that its teardown leaves the rest disabled.
             if (modalContexts.Count == 1 && modalDisableElements != null)
             {
-                foreach (var e in modalDisableElements)
+                modalContexts.Peek().DisabledElements = modalDisableElements.Where(e => e.IsEnabled).ToList();
+                foreach (var e in modalContexts.Peek().DisabledElements)
                 {
                     e.IsEnabled = false;
                 }
@@ -636,6 +638,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
         {
             public Window Window;
             public IEnumerable<Window> DisabledWindows;
+            public IEnumerable<Control> DisabledElements;
             public Rectangle Blackout;
         }
 

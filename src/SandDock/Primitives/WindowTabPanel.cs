@@ -33,7 +33,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
         {
             double totalLength;
             double maxBreadth;
-            // Without AllowShrink, a horizontal strip keeps the tabs' natural widths at any width.
+            // Without AllowShrink, the tabs keep their natural lengths at any size.
             if ((this.Orientation == Orientation.Horizontal) && (double.IsInfinity(availableSize.Width) || !this.AllowShrink))
             {
                 totalLength = 0.0;
@@ -62,7 +62,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
                     maxBreadth = System.Math.Max(maxBreadth, measuredTab.DesiredSize.Height);
                     continue;
                 }
-                measuredTab.Measure(new Size(availableSize.Width, (((double)System.Math.Max(this.GetTabText(measuredTab).Length, 1)) / ((double)totalWeight)) * availableSize.Height));
+                measuredTab.Measure(new Size(availableSize.Width, this.AllowShrink ? ((((double)System.Math.Max(this.GetTabText(measuredTab).Length, 1)) / ((double)totalWeight)) * availableSize.Height) : double.PositiveInfinity));
                 totalLength += measuredTab.DesiredSize.Height;
                 maxBreadth = System.Math.Max(maxBreadth, measuredTab.DesiredSize.Width);
             }
@@ -82,7 +82,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
         {
             if (tab.Window != null)
             {
-                return tab.Window.TabText;
+                return tab.Window.TabText ?? string.Empty;
             }
             return string.Empty;
         }

@@ -95,6 +95,8 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 		{
 			base.OnMouseLeave(e);
 			this.IsMouseOver = false;
+			// A press is dropped once the pointer leaves, as its release may land elsewhere.
+			this.mouseDownPosition = new Point(-1, -1);
 		}
 
 		protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
