@@ -285,21 +285,21 @@ namespace VALRELIO.Workflow.Designer.SandDock
                 // Example: sizes 100 and 300 with an offset of 50 give a ratio of 150/400 =
                 // 0.375.
                 double ratio = (this.dragInfo.SizeBefore + clampedOffset) / (this.dragInfo.SizeBefore + this.dragInfo.SizeAfter);
-                System.Windows.Size workingSize = ProportionalPanel.GetWorkingSize(this.dragInfo.ElementBefore);
-                System.Windows.Size size2 = ProportionalPanel.GetWorkingSize(this.dragInfo.ElementAfter);
+                System.Windows.Size workingSizeBefore = ProportionalPanel.GetWorkingSize(this.dragInfo.ElementBefore);
+                System.Windows.Size workingSizeAfter = ProportionalPanel.GetWorkingSize(this.dragInfo.ElementAfter);
                 // The ratio splits the pair's combined working length along the axis, which is a
                 // proportional unit and not pixels. The other axis stays as it was, and other
                 // siblings are not affected.
                 if (vertical)
                 {
-                    double totalHeight = workingSize.Height + size2.Height;
-                    ProportionalPanel.SetWorkingSize(this.dragInfo.ElementBefore, new System.Windows.Size(workingSize.Width, totalHeight * ratio));
-                    ProportionalPanel.SetWorkingSize(this.dragInfo.ElementAfter, new System.Windows.Size(size2.Width, totalHeight * (1.0 - ratio)));
+                    double totalHeight = workingSizeBefore.Height + workingSizeAfter.Height;
+                    ProportionalPanel.SetWorkingSize(this.dragInfo.ElementBefore, new System.Windows.Size(workingSizeBefore.Width, totalHeight * ratio));
+                    ProportionalPanel.SetWorkingSize(this.dragInfo.ElementAfter, new System.Windows.Size(workingSizeAfter.Width, totalHeight * (1.0 - ratio)));
                     return;
                 }
-                double totalWidth = workingSize.Width + size2.Width;
-                ProportionalPanel.SetWorkingSize(this.dragInfo.ElementBefore, new System.Windows.Size(totalWidth * ratio, workingSize.Height));
-                ProportionalPanel.SetWorkingSize(this.dragInfo.ElementAfter, new System.Windows.Size(totalWidth * (1.0 - ratio), size2.Height));
+                double totalWidth = workingSizeBefore.Width + workingSizeAfter.Width;
+                ProportionalPanel.SetWorkingSize(this.dragInfo.ElementBefore, new System.Windows.Size(totalWidth * ratio, workingSizeBefore.Height));
+                ProportionalPanel.SetWorkingSize(this.dragInfo.ElementAfter, new System.Windows.Size(totalWidth * (1.0 - ratio), workingSizeAfter.Height));
             }
         }
 

@@ -817,22 +817,22 @@ namespace VALRELIO.Workflow.Designer.SandDock
         {
             // Resize cursors appear only when a drag on the edges would actually resize, which
             // matches the check in OnEdgeSplitterDragStarted.
-            bool flag = (this.ResizeMode == VALRELIO.Workflow.Designer.SandDock.ResizeMode.CanResize) && (this.WindowState == VALRELIO.Workflow.Designer.SandDock.WindowState.Restored);
+            bool canResize = (this.ResizeMode == VALRELIO.Workflow.Designer.SandDock.ResizeMode.CanResize) && (this.WindowState == VALRELIO.Workflow.Designer.SandDock.WindowState.Restored);
             if (this.RightEdgeSplitter != null)
             {
-                this.RightEdgeSplitter.Cursor = flag ? Cursors.SizeWE : Cursors.Arrow;
+                this.RightEdgeSplitter.Cursor = canResize ? Cursors.SizeWE : Cursors.Arrow;
             }
             if (this.LeftEdgeSplitter != null)
             {
-                this.LeftEdgeSplitter.Cursor = flag ? Cursors.SizeWE : Cursors.Arrow;
+                this.LeftEdgeSplitter.Cursor = canResize ? Cursors.SizeWE : Cursors.Arrow;
             }
             if (this.TopEdgeSplitter != null)
             {
-                this.TopEdgeSplitter.Cursor = flag ? Cursors.SizeNS : Cursors.Arrow;
+                this.TopEdgeSplitter.Cursor = canResize ? Cursors.SizeNS : Cursors.Arrow;
             }
             if (this.BottomEdgeSplitter != null)
             {
-                this.BottomEdgeSplitter.Cursor = flag ? Cursors.SizeNS : Cursors.Arrow;
+                this.BottomEdgeSplitter.Cursor = canResize ? Cursors.SizeNS : Cursors.Arrow;
             }
         }
 

@@ -492,10 +492,10 @@ namespace VALRELIO.Workflow.Designer.SandDock
 
                     // A location counts as unset if either coordinate is NaN, so a window with
                     // only X set is still centred or staggered.
-                    bool loc_unset = Double.IsNaN(GetX(window)) ||
-                                     Double.IsNaN(GetY(window));
+                    bool locationUnset = Double.IsNaN(GetX(window)) ||
+                                         Double.IsNaN(GetY(window));
 
-                    if (loc_unset)
+                    if (locationUnset)
                     {
                         
                         if (window.InitialPosition == InitialWindowPosition.CenterCanvas)
@@ -508,8 +508,8 @@ namespace VALRELIO.Workflow.Designer.SandDock
                         {
                             // This gives the parent's top-left corner in this panel's coordinates,
                             // so the child is centred over where the parent is drawn now.
-                            Point parentTransform = window.ParentWindow.TransformToVisual(this).Transform(new Point(0, 0));
-                            ArrangeCentered(window, new Rect(parentTransform.X, parentTransform.Y, window.ParentWindow.ActualWidth, window.ParentWindow.ActualHeight));
+                            Point parentOffset = window.ParentWindow.TransformToVisual(this).Transform(new Point(0, 0));
+                            ArrangeCentered(window, new Rect(parentOffset.X, parentOffset.Y, window.ParentWindow.ActualWidth, window.ParentWindow.ActualHeight));
                         }
                         else
                         {

@@ -88,8 +88,8 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 				do
 				{
 					handler = eventHandler;
-					DragCompletedEventHandler handler2 = (DragCompletedEventHandler)Delegate.Combine(handler, value);
-					eventHandler = Interlocked.CompareExchange<DragCompletedEventHandler>(ref this._dragCompleted, handler2, handler);
+					DragCompletedEventHandler combined = (DragCompletedEventHandler)Delegate.Combine(handler, value);
+					eventHandler = Interlocked.CompareExchange<DragCompletedEventHandler>(ref this._dragCompleted, combined, handler);
 				} while (eventHandler != handler);
 			}
 			remove
@@ -100,8 +100,8 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 				do
 				{
 					handler = eventHandler;
-					DragCompletedEventHandler handler2 = (DragCompletedEventHandler)Delegate.Remove(handler, value);
-					eventHandler = Interlocked.CompareExchange<DragCompletedEventHandler>(ref this._dragCompleted, handler2, handler);
+					DragCompletedEventHandler remaining = (DragCompletedEventHandler)Delegate.Remove(handler, value);
+					eventHandler = Interlocked.CompareExchange<DragCompletedEventHandler>(ref this._dragCompleted, remaining, handler);
 				} while (eventHandler != handler);
 			}
 		}
@@ -118,8 +118,8 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 				do
 				{
 					handler = eventHandler;
-					DragDeltaEventHandler handler2 = (DragDeltaEventHandler)Delegate.Combine(handler, value);
-					eventHandler = Interlocked.CompareExchange<DragDeltaEventHandler>(ref this._dragDelta, handler2, handler);
+					DragDeltaEventHandler combined = (DragDeltaEventHandler)Delegate.Combine(handler, value);
+					eventHandler = Interlocked.CompareExchange<DragDeltaEventHandler>(ref this._dragDelta, combined, handler);
 				} while (eventHandler != handler);
 			}
 			remove
@@ -130,8 +130,8 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 				do
 				{
 					handler = eventHandler;
-					DragDeltaEventHandler handler2 = (DragDeltaEventHandler)Delegate.Remove(handler, value);
-					eventHandler = Interlocked.CompareExchange<DragDeltaEventHandler>(ref this._dragDelta, handler2, handler);
+					DragDeltaEventHandler remaining = (DragDeltaEventHandler)Delegate.Remove(handler, value);
+					eventHandler = Interlocked.CompareExchange<DragDeltaEventHandler>(ref this._dragDelta, remaining, handler);
 				} while (eventHandler != handler);
 			}
 		}
@@ -149,8 +149,8 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 				do
 				{
 					handler = eventHandler;
-					DragStartedEventHandler handler2 = (DragStartedEventHandler)Delegate.Combine(handler, value);
-					eventHandler = Interlocked.CompareExchange<DragStartedEventHandler>(ref this._dragStarted, handler2, handler);
+					DragStartedEventHandler combined = (DragStartedEventHandler)Delegate.Combine(handler, value);
+					eventHandler = Interlocked.CompareExchange<DragStartedEventHandler>(ref this._dragStarted, combined, handler);
 				} while (eventHandler != handler);
 			}
 			remove
@@ -161,8 +161,8 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 				do
 				{
 					handler = eventHandler;
-					DragStartedEventHandler handler2 = (DragStartedEventHandler)Delegate.Remove(handler, value);
-					eventHandler = Interlocked.CompareExchange<DragStartedEventHandler>(ref this._dragStarted, handler2, handler);
+					DragStartedEventHandler remaining = (DragStartedEventHandler)Delegate.Remove(handler, value);
+					eventHandler = Interlocked.CompareExchange<DragStartedEventHandler>(ref this._dragStarted, remaining, handler);
 				} while (eventHandler != handler);
 			}
 		}
@@ -181,8 +181,8 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 				do
 				{
 					handler = eventHandler;
-					EventHandler handler2 = (EventHandler)Delegate.Combine(handler, value);
-					eventHandler = Interlocked.CompareExchange<EventHandler>(ref this._doubleClick, handler2, handler);
+					EventHandler combined = (EventHandler)Delegate.Combine(handler, value);
+					eventHandler = Interlocked.CompareExchange<EventHandler>(ref this._doubleClick, combined, handler);
 				} while (eventHandler != handler);
 			}
 			remove
@@ -193,8 +193,8 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 				do
 				{
 					handler = eventHandler;
-					EventHandler handler2 = (EventHandler)Delegate.Remove(handler, value);
-					eventHandler = Interlocked.CompareExchange<EventHandler>(ref this._doubleClick, handler2, handler);
+					EventHandler remaining = (EventHandler)Delegate.Remove(handler, value);
+					eventHandler = Interlocked.CompareExchange<EventHandler>(ref this._doubleClick, remaining, handler);
 				} while (eventHandler != handler);
 			}
 		}
@@ -213,8 +213,8 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 				{
 					handler = eventHandler;
 
-					EventHandler handler2 = (EventHandler)Delegate.Combine(handler, value);
-					eventHandler = Interlocked.CompareExchange<EventHandler>(ref this._beforeDrag, handler2, handler);
+					EventHandler combined = (EventHandler)Delegate.Combine(handler, value);
+					eventHandler = Interlocked.CompareExchange<EventHandler>(ref this._beforeDrag, combined, handler);
 				} while (eventHandler != handler);
 			}
 			remove
@@ -226,8 +226,8 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 				{
 					handler = eventHandler;
 
-					EventHandler handler2 = (EventHandler)Delegate.Remove(handler, value);
-					eventHandler = Interlocked.CompareExchange<EventHandler>(ref this._beforeDrag, handler2, handler);
+					EventHandler remaining = (EventHandler)Delegate.Remove(handler, value);
+					eventHandler = Interlocked.CompareExchange<EventHandler>(ref this._beforeDrag, remaining, handler);
 				} while (eventHandler != handler);
 			}
 		}
