@@ -162,10 +162,10 @@ namespace VALRELIO.Workflow.Designer.SandDock
                 if (value != _ShowWindowGroupTabs)
                 {
                     _ShowWindowGroupTabs = value;
-                    foreach (var widow in GetAllWindows())
+                    foreach (var window in GetAllWindows())
                     {
-                        if (widow.WindowGroup != null)
-                            widow.WindowGroup.UpdateTabVisibility();
+                        if (window.WindowGroup != null)
+                            window.WindowGroup.UpdateTabVisibility();
                     }
                 }
             }
@@ -224,9 +224,9 @@ namespace VALRELIO.Workflow.Designer.SandDock
                     if (_LayoutPanel != null && _VisualContent != null)
                         _LayoutPanel.Children.Add(_VisualContent);
 
-                    var dockedContainer = _VisualContent as DocumentContainer;
-                    if (dockedContainer != null)
-                        DocumentContainer = dockedContainer;
+                    var documentContainer = _VisualContent as DocumentContainer;
+                    if (documentContainer != null)
+                        DocumentContainer = documentContainer;
                 }
             }
         }

@@ -1281,13 +1281,13 @@ namespace VALRELIO.Workflow.Designer.SandDock
 
         private static void OnFloatingLocationChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ToolWindow uiElement = d as ToolWindow;
+            ToolWindow window = d as ToolWindow;
             Point? newValue = e.NewValue as Point?;
             // Location is pushed to the float window only when a value is set; clearing it to null
             // leaves the window where it is.
-            if (newValue.HasValue && (uiElement.WindowGroup != null))
+            if (newValue.HasValue && (window.WindowGroup != null))
             {
-                FloatingDockWindow floatingWindow = DockingManager.GetFloatingWindow(uiElement.WindowGroup);
+                FloatingDockWindow floatingWindow = DockingManager.GetFloatingWindow(window.WindowGroup);
                 if (floatingWindow != null)
                 {
                     floatingWindow.FloatingLocation = newValue.Value;
@@ -1320,10 +1320,10 @@ namespace VALRELIO.Workflow.Designer.SandDock
 
         private static void OnFloatingSizeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ToolWindow uiElement = d as ToolWindow;
-            if (uiElement.WindowGroup != null)
+            ToolWindow window = d as ToolWindow;
+            if (window.WindowGroup != null)
             {
-                FloatingDockWindow floatingWindow = DockingManager.GetFloatingWindow(uiElement.WindowGroup);
+                FloatingDockWindow floatingWindow = DockingManager.GetFloatingWindow(window.WindowGroup);
                 if (floatingWindow != null)
                 {
                     floatingWindow.FloatingSize = (Size)e.NewValue;

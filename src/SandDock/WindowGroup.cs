@@ -190,7 +190,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 
 		public void Dock(WindowOpenMethod openMethod)
 		{
-			this.WindowGroup_VerifyDockSite();
+			this.VerifyDockSite();
 
 			// Docking only does something when the group is not already docked. A group that is
 			// already docked is left as it is.
@@ -231,7 +231,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 		#region public void Float()
 		public void Float(WindowOpenMethod openMethod)
 		{
-			this.WindowGroup_VerifyDockSite();
+			this.VerifyDockSite();
 			// The floating bounds come from the selected window's floating location and size.
 			// VerifyDockSite has already made sure SelectedWindow is not null.
 			this.Float(new Rect(this.SelectedWindow.FindFloatLocation(), this.SelectedWindow.FloatingSize), openMethod);
@@ -240,7 +240,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 
 		public void Float(Rect bounds, WindowOpenMethod openMethod)
 		{
-			this.WindowGroup_VerifyDockSite();
+			this.VerifyDockSite();
 
 			// A group that is already floating is left as it is.
 			if (this.SelectedWindow.DockSituation != DockSituation.Floating)
@@ -808,7 +808,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 		}
 
 
-		private void WindowGroup_VerifyDockSite()
+		private void VerifyDockSite()
 		{
 			if (this.SelectedWindow == null || this.SelectedWindow.DockSite == null)
 			{
@@ -822,7 +822,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 
 
 
-		internal int GetLayoutRootDropPosition(InteractiveDocking.DockingInputArgs manager)
+		internal int GetLayoutRootDropPosition(InteractiveDocking.DockingInputArgs args)
 		{
 			if (this._presenter != null)
 			{
@@ -837,7 +837,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
                     else if (this._presenter is WindowTabPanel)
                         orientation = (this._presenter as WindowTabPanel).Orientation;
 
-                    Point point = manager.GetPosition(this._presenter);
+                    Point point = args.GetPosition(this._presenter);
                     Rect bounds = new Rect(0, 0, this._presenter.RenderSize.Width, this._presenter.RenderSize.Height);
 
                     if (bounds.Contains(point))
@@ -1065,12 +1065,12 @@ namespace VALRELIO.Workflow.Designer.SandDock
 		/// <summary>
 		/// Gets a value indicating whether the mouse is over the titlebar.
 		/// </summary>
-		internal bool IsMouseOverTitlebar(InteractiveDocking.DockingInputArgs manager)
+		internal bool IsMouseOverTitlebar(InteractiveDocking.DockingInputArgs args)
 		{
 			if (this._titlebarSplitter != null)
 			{
 				Rect bounds = new Rect(0, 0, this._titlebarSplitter.RenderSize.Width, this._titlebarSplitter.RenderSize.Height);
-				return bounds.Contains(manager.GetPosition(this._titlebarSplitter));
+				return bounds.Contains(args.GetPosition(this._titlebarSplitter));
 			}
 			else
 			{
@@ -1957,17 +1957,17 @@ namespace VALRELIO.Workflow.Designer.SandDock
 		#region internal void FadeIn()
 		internal void FadeIn()
 		{
-			DoubleAnimation action = new DoubleAnimation();
+			DoubleAnimation animation = new DoubleAnimation();
 			// Opacity always starts at 0 and rises to 1 over 250 ms, whatever it was before.
-			action.From = 0.0;
-			action.To = 1.0;
-			action.Duration = new System.Windows.Duration(TimeSpan.FromMilliseconds(250));
+			animation.From = 0.0;
+			animation.To = 1.0;
+			animation.Duration = new System.Windows.Duration(TimeSpan.FromMilliseconds(250));
 
-			Storyboard.SetTarget(action, this);
-			Storyboard.SetTargetProperty(action, new System.Windows.PropertyPath(WindowGroup.OpacityProperty));
+			Storyboard.SetTarget(animation, this);
+			Storyboard.SetTargetProperty(animation, new System.Windows.PropertyPath(WindowGroup.OpacityProperty));
 
 			Storyboard board = new Storyboard();
-			board.Children.Add(action);
+			board.Children.Add(animation);
 			board.Begin();
 		} 
 		#endregion

@@ -16,11 +16,11 @@ namespace VALRELIO.Workflow.Designer.Util
         /// </summary>
         public static System.Windows.Controls.Grid GetRootGrid()
         {
-            System.Windows.Controls.Grid rootVisualCanvas = Application.Current.RootVisual as Grid;
+            System.Windows.Controls.Grid rootGrid = Application.Current.RootVisual as Grid;
 
-            if (rootVisualCanvas != null)
+            if (rootGrid != null)
             {
-                return rootVisualCanvas;
+                return rootGrid;
             }
             else
             {
@@ -30,10 +30,10 @@ namespace VALRELIO.Workflow.Designer.Util
                 // are no children.
                 if (rootVisualUserControl != null && VisualTreeHelper.GetChildrenCount(rootVisualUserControl) > 0)
                 {
-                    rootVisualCanvas = VisualTreeHelper.GetChild(rootVisualUserControl, 0) as Grid;
+                    rootGrid = VisualTreeHelper.GetChild(rootVisualUserControl, 0) as Grid;
 
-                    if (rootVisualCanvas != null)
-                        return rootVisualCanvas;
+                    if (rootGrid != null)
+                        return rootGrid;
                 }
 
                 return null;
@@ -42,20 +42,20 @@ namespace VALRELIO.Workflow.Designer.Util
 
         public static bool AddToRootGrid(FrameworkElement element, int zIndex)
         {
-            Grid rootVisualCanvas = GetRootGrid();
-            if (rootVisualCanvas != null)
+            Grid rootGrid = GetRootGrid();
+            if (rootGrid != null)
             {
                 // The element spans every row and column so it covers the whole grid; Max(..., 1)
                 // is needed because a grid with no definitions still has one implicit row and
                 // column.
-                Grid.SetColumnSpan(element, Math.Max(rootVisualCanvas.ColumnDefinitions.Count, 1));
-                Grid.SetRowSpan(element, Math.Max(rootVisualCanvas.RowDefinitions.Count, 1));
+                Grid.SetColumnSpan(element, Math.Max(rootGrid.ColumnDefinitions.Count, 1));
+                Grid.SetRowSpan(element, Math.Max(rootGrid.RowDefinitions.Count, 1));
 
                 Canvas.SetZIndex(element, zIndex);
 
-                rootVisualCanvas.Children.Add(element);
+                rootGrid.Children.Add(element);
                 // Forces a layout pass so the element is measured and arranged when this returns.
-                rootVisualCanvas.UpdateLayout();
+                rootGrid.UpdateLayout();
 
                 return true;
             }

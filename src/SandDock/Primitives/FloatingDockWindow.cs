@@ -178,7 +178,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
                 Title = ActiveWindowGroup.SelectedWindow != null ? ActiveWindowGroup.SelectedWindow.Title : null;
         }
 
-        private void DockContainer_SelectedWindowChanged(object sender, EventArgs e)
+        private void DockContainer_ItemsCollectionChanged(object sender, EventArgs e)
         {
             ApplyToolWindowGroupIfOnlyOneExists();
         }
@@ -361,7 +361,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
                 {
                     if (DockContainer != null)
                     {
-                        DockContainer.ItemsCollectionChanged -= DockContainer_SelectedWindowChanged;
+                        DockContainer.ItemsCollectionChanged -= DockContainer_ItemsCollectionChanged;
                         DockContainer.SetDockContext(null, DockLocation.None, null, 0);
                     }
 
@@ -370,7 +370,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
                     if (DockContainer != null)
                     {
                         DockContainer.SetDockContext(_dockSite, DockLocation.Floating, null, 0);
-                        DockContainer.ItemsCollectionChanged += DockContainer_SelectedWindowChanged;
+                        DockContainer.ItemsCollectionChanged += DockContainer_ItemsCollectionChanged;
                     }
 
                     ApplyToolWindowGroupIfOnlyOneExists();

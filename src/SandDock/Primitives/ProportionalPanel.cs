@@ -44,16 +44,16 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
         {
             double totalStar;
             double totalFixed;
-            double width;
+            double length;
             if (availableSize.Width == double.PositiveInfinity)
             {
                 availableSize.Width = 0.0;
                 foreach (FrameworkElement element in base.Children)
                 {
-                    width = GetWorkingSize(element).Width;
-                    if (!double.IsPositiveInfinity(width) && !double.IsNegativeInfinity(width) && !double.IsNaN(width))
+                    length = GetWorkingSize(element).Width;
+                    if (!double.IsPositiveInfinity(length) && !double.IsNegativeInfinity(length) && !double.IsNaN(length))
                     {
-                        availableSize.Width = availableSize.Width + width;
+                        availableSize.Width = availableSize.Width + length;
                     }
                 }
             }
@@ -62,10 +62,10 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
                 availableSize.Height = 0.0;
                 foreach (FrameworkElement heightElement in base.Children)
                 {
-                    width = GetWorkingSize(heightElement).Height;
-                    if (!double.IsPositiveInfinity(width) && !double.IsNegativeInfinity(width) && !double.IsNaN(width))
+                    length = GetWorkingSize(heightElement).Height;
+                    if (!double.IsPositiveInfinity(length) && !double.IsNegativeInfinity(length) && !double.IsNaN(length))
                     {
-                        availableSize.Height = availableSize.Height + width;
+                        availableSize.Height = availableSize.Height + length;
                     }
                 }
             }

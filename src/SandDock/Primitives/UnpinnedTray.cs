@@ -439,11 +439,11 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 		/// With true the group is cleared at once; with false a hide animation starts, and clearing
 		/// happens when it completes.
 		/// </summary>
-		internal void HideGroup(bool hiding)
+		internal void HideGroup(bool immediately)
 		{
 			if (SelectedGroup != null)
 			{
-				if (hiding)
+				if (immediately)
 					SelectedGroup = null;
 				else
 					Animate(true);
