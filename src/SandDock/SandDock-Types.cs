@@ -50,7 +50,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 
 		public static readonly DependencyProperty ImageProperty
 			= DependencyProperty.Register("Image", typeof(ImageSource), typeof(WindowTab),
-				new PropertyMetadata((object)null, new PropertyChangedCallback(OnImageChanged)));
+				new PropertyMetadata(null, new PropertyChangedCallback(OnImageChanged)));
 		public static readonly DependencyProperty IsSelectedProperty
 			= DependencyProperty.Register("IsSelected", typeof(bool), typeof(WindowTab),
 				new PropertyMetadata(false, new PropertyChangedCallback(OnIsSelectedChanged)));
@@ -58,7 +58,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 			= DependencyProperty.Register("Text", typeof(string), typeof(WindowTab), new PropertyMetadata(string.Empty));
 		public static readonly DependencyProperty WindowProperty
 			= DependencyProperty.Register("Window", typeof(ToolWindow), typeof(WindowTab),
-				new PropertyMetadata((object)null, new PropertyChangedCallback(OnWindowChanged)));
+				new PropertyMetadata(null, new PropertyChangedCallback(OnWindowChanged)));
 		private Point mouseDownPosition = new Point(-1, -1);
 		private bool allowClose = true;
 
@@ -146,9 +146,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 				{
 					// The press point is dropped, so later moves do not start another drag.
 					this.mouseDownPosition = new Point(-1, -1);
-					VALRELIO.Workflow.Designer.SandDock.InteractiveDocking.DockingManager interactiveDocking
-						= new VALRELIO.Workflow.Designer.SandDock.InteractiveDocking.DockingManager(this.Window.DockSite, this.Window);
-					interactiveDocking.Start();
+					new InteractiveDocking.DockingManager(this.Window.DockSite, this.Window).Start();
 				}
 			}
 		}

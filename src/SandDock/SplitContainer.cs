@@ -277,8 +277,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
                 // each delta is applied against the sizes taken at drag start rather than building
                 // on earlier rounding.
                 bool vertical = info.Panel.Orientation == Orientation.Vertical;
-                double offset = info.Offset;
-                info.Offset = offset + (vertical ? e.VerticalChange : e.HorizontalChange);
+                info.Offset += vertical ? e.VerticalChange : e.HorizontalChange;
                 // Clamps the offset so each neighbour keeps at least ProportionalPanel.MinimumWorkingSize
                 // in pixels.
                 double clampedOffset = Math.Min(Math.Max(this.dragInfo.Offset, ProportionalPanel.MinimumWorkingSize - this.dragInfo.SizeBefore), this.dragInfo.SizeAfter - ProportionalPanel.MinimumWorkingSize);

@@ -1455,7 +1455,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
             // TabText is kept.
             if ((window.TabText == null) || (window.TabText.Length == 0) || window.TabText == oldValue)
             {
-                window.TabText = (string)e.NewValue;
+                window.TabText = newValue;
             }
 
             if ((window.WindowGroup != null) && window.WindowGroup.SelectedWindow == window)

@@ -630,8 +630,8 @@ namespace VALRELIO.Workflow.Designer.SandDock
             }
             Storyboard storyboard = new Storyboard();
             DoubleAnimation opacityAnimation = new DoubleAnimation();
-            opacityAnimation.From = new double?(1.0);
-            opacityAnimation.To = new double?(0.0);
+            opacityAnimation.From = 1.0;
+            opacityAnimation.To = 0.0;
             opacityAnimation.Duration = TimeSpan.FromMilliseconds(200.0);
             Storyboard.SetTarget(opacityAnimation, this);
             Storyboard.SetTargetProperty(opacityAnimation, new PropertyPath(UIElement.OpacityProperty));
@@ -642,15 +642,15 @@ namespace VALRELIO.Workflow.Designer.SandDock
             };
             base.RenderTransform = transform;
             DoubleAnimation scaleXAnimation = new DoubleAnimation();
-            scaleXAnimation.From = new double?(1.0);
-            scaleXAnimation.To = new double?(0.7);
+            scaleXAnimation.From = 1.0;
+            scaleXAnimation.To = 0.7;
             scaleXAnimation.Duration = TimeSpan.FromMilliseconds(200.0);
             Storyboard.SetTarget(scaleXAnimation, transform);
             Storyboard.SetTargetProperty(scaleXAnimation, new PropertyPath(ScaleTransform.ScaleXProperty));
             storyboard.Children.Add(scaleXAnimation);
             DoubleAnimation scaleYAnimation = new DoubleAnimation();
-            scaleYAnimation.From = new double?(1.0);
-            scaleYAnimation.To = new double?(0.8);
+            scaleYAnimation.From = 1.0;
+            scaleYAnimation.To = 0.8;
             scaleYAnimation.Duration = TimeSpan.FromMilliseconds(200.0);
             Storyboard.SetTarget(scaleYAnimation, transform);
             Storyboard.SetTargetProperty(scaleYAnimation, new PropertyPath(ScaleTransform.ScaleYProperty));
@@ -941,8 +941,8 @@ namespace VALRELIO.Workflow.Designer.SandDock
             // Each corner zone is 15 pixels, or a third of the window's size if that is smaller,
             // so a small window still keeps some plain-edge area between its corners. Example: a
             // window 30 high gets corner zones 10 high.
-            double cornerHeight = Math.Min((double) (base.ActualHeight / 3.0), (double) 15.0);
-            double cornerWidth = Math.Min((double) (base.ActualWidth / 3.0), (double) 15.0);
+            double cornerHeight = Math.Min(base.ActualHeight / 3.0, 15.0);
+            double cornerWidth = Math.Min(base.ActualWidth / 3.0, 15.0);
             // A press near either end of a side edge also resizes the adjoining top or bottom
             // edge, which gives diagonal corner resizing. The top and bottom edges do the same for
             // left and right.

@@ -758,8 +758,6 @@ namespace VALRELIO.Workflow.Designer.SandDock
 
 		private void AddCanvasItemForWindow(ToolWindow window)
 		{
-			ToolWindow myWindow = window;
-
 			WindowTab tab;
 
 			// Document blocks get document tabs; everything else gets tool window tabs.
@@ -776,7 +774,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 			}
 
 			// Wire up the window's Tab property with the newly-created tab.
-			myWindow.Tab = tab;
+			window.Tab = tab;
 
 
 			// Ensure that this canvas item is in the appropriate selection state.
@@ -793,7 +791,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 			// inserts it later.
 			if (this.LayoutRoot != null)
 			{
-				this.LayoutRoot.Children.Insert(index, (UIElement)window.Tab);
+				this.LayoutRoot.Children.Insert(index, window.Tab);
 				this.UpdateCanvasOrder();
 			}
 		}
@@ -1444,8 +1442,8 @@ namespace VALRELIO.Workflow.Designer.SandDock
 			{
 				// The index of the tab is read before it is removed. The result is -1 when there
 				// is no panel.
-				int oldIndex = this._presenter.Children.IndexOf((UIElement)window.Tab);
-				this._presenter.Children.Remove((UIElement)window.Tab);
+				int oldIndex = this._presenter.Children.IndexOf(window.Tab);
+				this._presenter.Children.Remove(window.Tab);
 
 				this.UpdateCanvasOrder();
 				return oldIndex;
@@ -1472,7 +1470,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 
 					// TransformToVisual(null) gives the offset from the root, so OffsetX is the
 					// popup's left edge in host coordinates.
-					var t = ((UIElement)this._windowsPopup).TransformToVisual(null) as MatrixTransform;
+					var t = this._windowsPopup.TransformToVisual(null) as MatrixTransform;
 					if (t != null)
 					{
 						var startPoint = t.Matrix.OffsetX;
@@ -1484,8 +1482,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 						// which clears any earlier shift.
 						if (startPoint + windowWidth > hostWidth)
 						{
-							var diff = hostWidth - (startPoint + windowWidth);
-							tt.X = diff;
+							tt.X = hostWidth - (startPoint + windowWidth);
 						}
 
 						fe.RenderTransform = tt;
@@ -1597,7 +1594,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
 
 				if (this.SelectedWindow != null && this.SelectedWindow.Tab != null)
 				{
-					Canvas.SetZIndex((UIElement)this.SelectedWindow.Tab, this.Windows.Count + 1);
+					Canvas.SetZIndex(this.SelectedWindow.Tab, this.Windows.Count + 1);
 				}
 			}
 		}

@@ -419,12 +419,12 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 				{
 					// A size above MaxWidth is not clamped. The update is skipped and the last
 					// accepted size stays.
-					if (((FrameworkElement)dragInfo.container).MaxWidth >= newResizeSize)
+					if (dragInfo.container.MaxWidth >= newResizeSize)
 						dragInfo.container.ContentSize = newResizeSize;
 				}
 				else if (dragInfo.container.Dock == DockSide.Top || dragInfo.container.Dock == DockSide.Bottom)
 				{
-					if (((FrameworkElement)dragInfo.container).MaxHeight >= newResizeSize)
+					if (dragInfo.container.MaxHeight >= newResizeSize)
 						dragInfo.container.ContentSize = newResizeSize;
 				}
 				else

@@ -261,9 +261,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
             // the position recorded in BeforeDrag.
             unpinningSplitter.ReleaseMouseCapture();
 
-            VALRELIO.Workflow.Designer.SandDock.InteractiveDocking.DockingManager drop = new InteractiveDocking.DockingManager(_dockSite, this, _lastMousePosition);
-            
-            drop.Start();
+            new InteractiveDocking.DockingManager(_dockSite, this, _lastMousePosition).Start();
         }
 
         private ToolWindow GetFirstActiveContainerTool()

@@ -85,8 +85,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
             // treated as Bottom.
             if (this.dock ==  DockSide.Left)
             {
-                bool useTransitions = false;
-                VisualStateManager.GoToState(this, "Left", useTransitions);
+                VisualStateManager.GoToState(this, "Left", false);
             }
             else if (this.dock == DockSide.Right)
             {

@@ -24,7 +24,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
             foreach (FrameworkElement element in base.Children)
             {
                 Size workingSize = GetWorkingSize(element);
-                double length = workingSize.IsEmpty ? (vertical ? element.DesiredSize.Height : element.DesiredSize.Width) : System.Math.Max((double)(((vertical ? workingSize.Height : workingSize.Width) / totalStar) * availableForStar), MinimumWorkingSize);
+                double length = workingSize.IsEmpty ? (vertical ? element.DesiredSize.Height : element.DesiredSize.Width) : System.Math.Max(((vertical ? workingSize.Height : workingSize.Width) / totalStar) * availableForStar, MinimumWorkingSize);
                 element.Arrange(vertical ? new Rect(0.0, currentPosition, finalSize.Width, length) : new Rect(currentPosition, 0.0, length, finalSize.Height));
                 currentPosition += length;
             }

@@ -57,12 +57,12 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
             {
                 if (this.Orientation == Orientation.Horizontal)
                 {
-                    measuredTab.Measure(new Size(((double)System.Math.Max(this.GetTabText(measuredTab).Length, 1)) / ((double)totalWeight) * availableSize.Width, availableSize.Height));
+                    measuredTab.Measure(new Size(((double)System.Math.Max(this.GetTabText(measuredTab).Length, 1)) / totalWeight * availableSize.Width, availableSize.Height));
                     totalLength += measuredTab.DesiredSize.Width;
                     maxBreadth = System.Math.Max(maxBreadth, measuredTab.DesiredSize.Height);
                     continue;
                 }
-                measuredTab.Measure(new Size(availableSize.Width, this.AllowShrink ? ((((double)System.Math.Max(this.GetTabText(measuredTab).Length, 1)) / ((double)totalWeight)) * availableSize.Height) : double.PositiveInfinity));
+                measuredTab.Measure(new Size(availableSize.Width, this.AllowShrink ? ((((double)System.Math.Max(this.GetTabText(measuredTab).Length, 1)) / totalWeight) * availableSize.Height) : double.PositiveInfinity));
                 totalLength += measuredTab.DesiredSize.Height;
                 maxBreadth = System.Math.Max(maxBreadth, measuredTab.DesiredSize.Width);
             }
