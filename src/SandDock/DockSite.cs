@@ -595,11 +595,6 @@ namespace VALRELIO.Workflow.Designer.SandDock
             }
         }
 
-        private static DateTime LastToolWindowManagerFocusedSelector(ToolWindow window)
-        {
-            return window.Metadata.LastFocused;
-        }
-
         internal GeneralTransform GetTransformToVisualWithDockSitePanel(UIElement element)
         {
             if (_LayoutPanel != null)
@@ -789,7 +784,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
             {
                 var window = GetAllWindows()
                     .Where(ToolWindowIsDocumentSelector)
-                    .OrderByDescending(LastToolWindowManagerFocusedSelector).FirstOrDefault();
+                    .OrderByDescending(ToolWindowLastFocusedSelector).FirstOrDefault();
                 if (window != null)
                 {
                     window.OpenTab(true);
