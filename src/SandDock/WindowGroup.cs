@@ -1111,15 +1111,6 @@ namespace VALRELIO.Workflow.Designer.SandDock
 		}
 
 
-		/// <summary>
-		/// The group's place has changed, so it is arranged again.
-		/// </summary>
-		internal void InvalidateTopMDICardMaximizeIndicatorLocation()
-		{
-			this.InvalidateArrange();
-		}
-
-
         #region private void WindowListBox_KeyDown(object sender, KeyEventArgs e)
         private void WindowListBox_KeyDown(object sender, KeyEventArgs e)
         {

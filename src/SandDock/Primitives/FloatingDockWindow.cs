@@ -40,20 +40,20 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 
             // Handlers are removed from the previous template's splitter so a re-applied template
             // never leaves the old part subscribed or fires a handler twice.
-            if (_unpinningSplitter != null)
+            if (_moveSplitter != null)
             {
-                _unpinningSplitter.DoubleClick -= _unpinningSplitter_DoubleClick;
-                _unpinningSplitter.BeforeDrag -= _unpinningSplitter_BeforeDrag;
-                _unpinningSplitter.DragStarted -= _unpinningSplitter_DragStarted;
+                _moveSplitter.DoubleClick -= _moveSplitter_DoubleClick;
+                _moveSplitter.BeforeDrag -= _moveSplitter_BeforeDrag;
+                _moveSplitter.DragStarted -= _moveSplitter_DragStarted;
             }
 
-            _unpinningSplitter = GetTemplateChild("MoveSplitter") as Splitter;
+            _moveSplitter = GetTemplateChild("MoveSplitter") as Splitter;
 
-            if (_unpinningSplitter != null)
+            if (_moveSplitter != null)
             {
-                _unpinningSplitter.DoubleClick += _unpinningSplitter_DoubleClick;
-                _unpinningSplitter.BeforeDrag += _unpinningSplitter_BeforeDrag;
-                _unpinningSplitter.DragStarted += _unpinningSplitter_DragStarted;
+                _moveSplitter.DoubleClick += _moveSplitter_DoubleClick;
+                _moveSplitter.BeforeDrag += _moveSplitter_BeforeDrag;
+                _moveSplitter.DragStarted += _moveSplitter_DragStarted;
             }
         }
 
@@ -183,7 +183,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
             ApplyToolWindowGroupIfOnlyOneExists();
         }
 
-        private void _unpinningSplitter_DoubleClick(object sender, EventArgs e)
+        private void _moveSplitter_DoubleClick(object sender, EventArgs e)
         {
             ReDockWindows();
         }
@@ -214,8 +214,8 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
                     {
                         WindowGroup lastDockedFloatingWindowGroup = childWindowGroup;
                         // Only a single-window group tracks its window, because after Dock() that
-                        // window may sit in a different group, and the indicator must be
-                        // invalidated on the group it landed in.
+                        // window may sit in a different group, and it is the group it landed in that
+                        // is arranged again.
                         ToolWindow lastDockedToolWindow = childWindowGroup.Windows.Count == 1 ? childWindowGroup.Windows[0] : null;
 
                         // Dock the WindowGroup.
@@ -225,7 +225,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
                         if (lastDockedToolWindow != null)
                             lastDockedFloatingWindowGroup = lastDockedToolWindow.WindowGroup;
 
-                        lastDockedFloatingWindowGroup.InvalidateTopMDICardMaximizeIndicatorLocation();
+                        lastDockedFloatingWindowGroup.InvalidateArrange();
                     }
                     else
                     {
@@ -254,12 +254,12 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
             }
         }
 
-        private void _unpinningSplitter_DragStarted(object sender, System.Windows.Controls.Primitives.DragStartedEventArgs e)
+        private void _moveSplitter_DragStarted(object sender, System.Windows.Controls.Primitives.DragStartedEventArgs e)
         {
-            Splitter unpinningSplitter = (Splitter)sender;
+            Splitter moveSplitter = (Splitter)sender;
             // Mouse capture is released so the DockingManager can track the drag; it starts from
             // the position recorded in BeforeDrag.
-            unpinningSplitter.ReleaseMouseCapture();
+            moveSplitter.ReleaseMouseCapture();
 
             new InteractiveDocking.DockingManager(_dockSite, this, _lastMousePosition).Start();
         }
@@ -276,7 +276,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
         }
 
 
-        private void _unpinningSplitter_BeforeDrag(object sender, EventArgs e)
+        private void _moveSplitter_BeforeDrag(object sender, EventArgs e)
         {
             ToolWindow lastFocusedWindow = null;
             DateTime lastFocused = DateTime.MinValue;
@@ -427,7 +427,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
         private bool _closing;
         private DockSite _dockSite;
         private Point _lastMousePosition;
-        private Splitter _unpinningSplitter;
+        private Splitter _moveSplitter;
         private Guid _windowId;
         private ToolWindow _toolWindow;
 
