@@ -700,7 +700,7 @@ namespace VALRELIO.Workflow.Designer.SandDock
                         if (floatWindow == null)
                         {
                             // An Id is created once and kept in metadata so the same float window
-                            // can be found again by FindFloatingWindow later.
+                            // can be found again by FindWindowManager later.
                             if (Metadata.FloatWindowId == Guid.Empty)
                             {
                                 Metadata.FloatWindowId = Guid.NewGuid();

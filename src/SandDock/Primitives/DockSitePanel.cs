@@ -14,7 +14,7 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
 {
 	/// <summary>
 	/// Docks children edge by edge. Unpinned trays come first, then the visible split containers in
-	/// SplitContainers order, and VisualContent gets whatever rectangle is left over.
+	/// DockedSplitContainers order, and VisualContent gets whatever rectangle is left over.
 	/// </summary>
 	public class DockSitePanel : Panel
 	{

@@ -114,10 +114,10 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
         }
 
         /// <summary>
-        /// Measures how far the popup can grow before it comes within MinimumSize of the far edge
-        /// of the dock site. For Left it is the space to the right of this host; for Right it is
-        /// the space to its left. If the transform fails, for example when the host is not in the
-        /// site's visual tree, the result is 0 and the popup cannot grow.
+        /// Measures how far the popup can grow before it comes within MinimumWorkingSize of the far
+        /// edge of the dock site. For Left it is the space to the right of this host; for Right it
+        /// is the space to its left. If the transform fails, for example when the host is not in
+        /// the site's visual tree, the result is 0 and the popup cannot grow.
         /// </summary>
         private double GetMaximumExpansion()
         {
@@ -186,8 +186,8 @@ namespace VALRELIO.Workflow.Designer.SandDock.Primitives
                     // the sign is flipped.
                     offset = -offset;
                 }
-                // Example: start at 200 with MinimumSize m; the size stays at least m and grows by
-                // at most MaximumExpansion.
+                // Example: start at 200 with MinimumWorkingSize m; the size stays at least m and
+                // grows by at most MaximumExpansion.
                 offset = Math.Min(Math.Max(offset, ProportionalPanel.MinimumWorkingSize - this.resizeInfo.InitialSize), this.resizeInfo.MaximumExpansion);
                 this.WindowGroup.SelectedWindow.PopupSize = this.resizeInfo.InitialSize + offset;
             }
